@@ -1,0 +1,47 @@
+using System;
+using System.Linq.Expressions;
+using Xamarin.Forms;
+
+namespace VelbeTro.Controls
+{
+	public class DILabel : Label
+	{
+		/// <summary>
+		/// Both flags default to false and bind one way, so a binding source can set them but a
+		/// change on the label never flows back.
+		/// </summary>
+		public static readonly BindableProperty ShouldDisposeProperty = BindableProperty.Create<DILabel, bool>((Expression<Func<DILabel, bool>>)(p => p.ShouldDispose), false, BindingMode.OneWay, null, null, null, null, null);
+		public static readonly BindableProperty IsStoryPageLabelProperty = BindableProperty.Create<DILabel, bool>((Expression<Func<DILabel, bool>>)(p => p.IsStoryPageLabel), false, BindingMode.OneWay, null, null, null, null, null);
+
+		/// <summary>
+		/// Set from outside; the label itself never invokes either action.
+		/// </summary>
+		public Action ShowParentalGate { get; set; }
+
+		public Action PostParentalGateAction { get; set; }
+
+		public bool ShouldDispose
+		{
+			get
+			{
+				return (bool)base.GetValue(DILabel.ShouldDisposeProperty);
+			}
+			set
+			{
+				base.SetValue(DILabel.ShouldDisposeProperty, value);
+			}
+		}
+
+		public bool IsStoryPageLabel
+		{
+			get
+			{
+				return (bool)base.GetValue(DILabel.IsStoryPageLabelProperty);
+			}
+			set
+			{
+				base.SetValue(DILabel.IsStoryPageLabelProperty, value);
+			}
+		}
+	}
+}
