@@ -181,7 +181,7 @@ namespace VelbeTro
         {
             CloudBlockBlob sourceBlob = GetBlob(fromFilePath);
             // Only starts a server-side copy; the target may not be complete when this returns.
-            GetBlob(toFilePath).StartCopyFromBlob(sourceBlob, null, null);
+            GetBlob(toFilePath).StartCopy(sourceBlob, null, null);
         }
 
         public string FileReadText(string filePath, bool isEncrypted)

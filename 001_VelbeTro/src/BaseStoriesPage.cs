@@ -2,15 +2,12 @@ using System;
 using System.Threading.Tasks;
 using VelbeTro.Controls;
 using VelbeTro.Globals;
-using VelbeTro.Helpers;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using System.IO;
 using XLabs.Platform.Device;
-using XLabs.Platform.Services;
 using System.Collections.Generic;
 using System.Linq;
-using XLabs.Platform.Services.IO;
 using XLabs.Platform.Services.Media;
 using Newtonsoft.Json.Linq;
 
@@ -410,6 +407,7 @@ namespace VelbeTro
         {
             #region story layout data
             var sg = StoryGroups.FirstOrDefault(g => g.Id == storyGroup);
+            SelectedStoryGroup = sg;
             BuyButtons = new List<BuyButton>();
 
             foreach (var story in sg.Stories)

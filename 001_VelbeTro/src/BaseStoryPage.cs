@@ -5,7 +5,6 @@ namespace VelbeTro
     using Xamarin.Forms;
 	using XLabs.Platform.Services.Media;
 	using XLabs.Ioc;
-    using XLabs.Platform.Services.Geolocation;
 	using Xamarin.Forms.Internals;
     using VelbeTro.Controls;
     using XLabs.Platform.Device;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using TBSchema;
 using VelbeTro.Controls;
 using VelbeTro.Globals;
 

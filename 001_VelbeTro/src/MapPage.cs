@@ -1,6 +1,4 @@
 using Xamarin.Forms;
-using XLabs.Platform.Services.IO;
-using XLabs.Platform.Services;
 using XLabs.Platform.Services.Media;
 
 

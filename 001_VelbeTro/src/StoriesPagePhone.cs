@@ -1,11 +1,8 @@
 using VelbeTro.Controls;
 using VelbeTro.Globals;
-using VelbeTro.Helpers;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using XLabs.Platform.Device;
-using XLabs.Platform.Services;
-using XLabs.Platform.Services.IO;
 using XLabs.Platform.Services.Media;
 using Newtonsoft.Json.Linq;
 

@@ -87,7 +87,7 @@ namespace VelbeTro
 					cp.BuildUI ();
 					return cp;
 
-				case PageType.Text:
+				case PageType.Story:
 					var tsp = new StoryTextPage (SelectedBook, page, SelectedStory);
 					// Only pages with Id up to 2 are built here. The rest are built once cc brings
 					// them next to the current page.

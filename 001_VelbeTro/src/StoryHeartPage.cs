@@ -4,8 +4,6 @@ using VelbeTro.Controls;
 using XLabs.Platform.Services.Media;
 using System.Linq;
 
-using XLabs;
-using XLabs.Platform.Services;   
 
 
 using VelbeTro.Globals;

@@ -7,7 +7,6 @@ using XLabs.Platform.Device;
 using System.Linq;
 
 
-using XLabs.Platform.Services;
 
 namespace VelbeTro
 {

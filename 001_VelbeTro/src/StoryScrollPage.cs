@@ -1,6 +1,5 @@
 using VelbeTro.Controls;
 using VelbeTro.Globals;
-using VelbeTro.Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using VelbeTro.Globals;
 using Xamarin.Forms;
-using VelbeTro.ViewModels;
 using VelbeTro.Controls;
-using VelbeTro.Utilities;
 using System.IO;
 
 namespace VelbeTro

@@ -1,8 +1,6 @@
 using System;
 using Xamarin.Forms;
-using XLabs.Platform.Services.IO;
 using VelbeTro.Globals;
-using VelbeTro.Extensions;
 
 namespace VelbeTro.Controls
 {
