@@ -22,7 +22,7 @@ namespace VelbeTro
         private CloudStorageAccount StorageAccount { get; set; }
         public AzureBlobFileSystem(string accountName, string accessKey)
         {
-            BlobClient = new CloudStorageAccount(new StorageCredentials(accountName, accessKey), true).CreateCloudBlobClient();
+            BlobClient = new CloudStorageAccount(new StorageCredentials(accountName, accessKey), new Uri(Globals.Azure.StorageLocation), null, null, null).CreateCloudBlobClient();
 
             _blobContainers = new Dictionary<string, CloudBlobContainer>()
                                   {
