@@ -129,11 +129,12 @@ namespace FormsHost
 				Collect(child, views);
 		}
 
-		/// <summary>The text screen: the page type, then `[n] Type name detail` per visible view.</summary>
+		/// <summary>The text screen: the page type (after its carousel's), then `[n] Type name detail` per visible view.</summary>
 		public string Screen()
 		{
 			var page = Page;
-			var lines = new List<string> { "== " + page.GetType().Name + " ==" };
+			var top = Navigation.Top == page ? "" : Navigation.Top.GetType().Name + " > ";
+			var lines = new List<string> { "== " + top + page.GetType().Name + " ==" };
 			var views = Views();
 			for (var i = 0; i < views.Count; i++)
 				lines.Add(String.Format("[{0}] {1} {2} {3}", i, views[i].GetType().Name, NameOf(page, views[i]), DetailOf(views[i])).TrimEnd());
@@ -206,8 +207,6 @@ namespace FormsHost
 
 		void Back()
 		{
-			if (Navigation.Top.SendBackButtonPressed())
-				return;
 			if (Navigation.ModalStack.Count > 0)
 				Navigation.PopModalAsync();
 			else
