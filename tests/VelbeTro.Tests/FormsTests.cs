@@ -37,7 +37,7 @@ namespace VelbeTro.Tests
 			var screen = AtStories().Run("screen");
 			Assert.Contains("== StoriesPageTablet ==", screen);
 			Assert.Contains("BuyButtons[0] swallowedByAFishScroll.png", screen);
-			Assert.Contains("BuyButtons[1] postRightComingSoon.png", screen);
+			Assert.Contains("BuyButtons[2] postRightComingSoon.png", screen);
 		}
 
 		[Fact]
