@@ -50,6 +50,7 @@ namespace VelbeTro
 	public enum ProductType
 	{
 		Consumable,
-		NonConsumable
+		NonConsumable,
+		AutoRenewableSubscription
 	}
 }

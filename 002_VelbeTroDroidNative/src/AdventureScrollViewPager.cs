@@ -7,7 +7,6 @@ using Android.Support.V4.View;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using SolvaNexNative;
 using Debug = System.Diagnostics.Debug;
 using Android.Net;
 using VelbeTro;

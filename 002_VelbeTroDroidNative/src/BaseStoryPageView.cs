@@ -88,7 +88,7 @@ namespace VelbeTro.DroidNative
                 HomeButton = new SolvaNexNativeImage (mContext);
     			HomeButton.SetImageResource (Resource.Drawable.ic_HomeButton_page);
     			HomeButton.Tapped = () => {
-    				LoadStoriesPage(StoryGroupItem.RecentStory);
+    				LoadStoriesPage(StoryGroupItem.Babylon);
     			};
 
     			if (NativeUtils.IsPhone(mContext))

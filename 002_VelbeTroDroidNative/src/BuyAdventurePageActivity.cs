@@ -6,22 +6,14 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
 using Android.OS;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using VelbeTro.Classes;
-using VelbeTro.DroidNative.Classes;
-using VelbeTro.DroidNative.Controls;
 using Android.Net;
 using VelbeTro.Globals;
 using Android.Graphics.Drawables;
-using Com.Google.Analytics.Tracking;
-using VelbeTro.Classes.Controls;
-using VelbeTro.Stories.GamePlay;
 using System.Text.RegularExpressions;
 
-using Android.Telephony;
 
 namespace VelbeTro.DroidNative
 {
@@ -76,14 +68,14 @@ namespace VelbeTro.DroidNative
             // field. The lookups below assume each named group and story exists. A missing group
             // makes FirstOrDefault return null, and the chained .Stories then throws.
             StoryGroups = Utils.ReadAllTextFromEmbeddedResource("VelbeTro.Stories.StoryGroups.xml").FromAttributedXml<StoryGroups>() as StoryGroups;
-            swallowedByAFishStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Trouble).Stories.FirstOrDefault(s => s.Name.Equals("SwallowedByAFish"));
-            facingTheGiantStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Fear).Stories.FirstOrDefault(s => s.Name.Equals("FacingTheGiant"));
-            theGreatFloodStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Faith).Stories.FirstOrDefault(s => s.Name.Equals("TheGreatFlood"));
-            escapeFromEgyptStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Freedom).Stories.FirstOrDefault(s => s.Name.Equals("EscapeFromEgypt"));
-            birthOfTheKingStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Jesus).Stories.FirstOrDefault(s => s.Name.Equals("BirthOfTheKing"));
-            shipwreckedStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Mystery).Stories.FirstOrDefault(s => s.Name.Equals("Shipwrecked"));
-            pathToFreedomStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Freedom).Stories.FirstOrDefault(s => s.Name.Equals("EscapeFromEgypt"));
-            thrownToTheLionsStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Trouble).Stories.FirstOrDefault(s => s.Name.Equals("ThrownToTheLions"));
+            swallowedByAFishStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Babylon).Stories.FirstOrDefault(s => s.Name.Equals("SwallowedByAFish"));
+            facingTheGiantStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.BibleHeroes).Stories.FirstOrDefault(s => s.Name.Equals("FacingTheGiant"));
+            theGreatFloodStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.NoahsArk).Stories.FirstOrDefault(s => s.Name.Equals("TheGreatFlood"));
+            escapeFromEgyptStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Egypt).Stories.FirstOrDefault(s => s.Name.Equals("EscapeFromEgypt"));
+            birthOfTheKingStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Jerusalem).Stories.FirstOrDefault(s => s.Name.Equals("BirthOfTheKing"));
+            shipwreckedStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Rome).Stories.FirstOrDefault(s => s.Name.Equals("Shipwrecked"));
+            pathToFreedomStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Egypt).Stories.FirstOrDefault(s => s.Name.Equals("EscapeFromEgypt"));
+            thrownToTheLionsStory = StoryGroups.FirstOrDefault(g => g.Id == StoryGroupItem.Babylon).Stories.FirstOrDefault(s => s.Name.Equals("ThrownToTheLions"));
             // The purchase manager must be set up before BuildUI, because BuildUI reads
             // PurchaseManager.Products to fill in the price labels.
             SetupPurchaseManager();

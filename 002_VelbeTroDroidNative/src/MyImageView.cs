@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Media;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 

@@ -4,14 +4,12 @@ using Android.Graphics;
 
 using Android.Graphics.Drawables;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Support.V4.View;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Android.Text;
 
 namespace VelbeTro.DroidNative
 {

@@ -9,10 +9,8 @@ using Android.Content.PM;
 using Android.Graphics;
 using Android.Media;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Com.Google.Analytics.Tracking.Android;
 
 using Android.Support.V4.View;
 
@@ -57,7 +55,7 @@ namespace VelbeTro.DroidNative
 
             // Id takes the page's index, which is one past the last book page because the cover
             // occupies index 0.
-            var heartpage = new BookPage() { Type = PageType.HeartPage, Id = BookPages.Count};
+            var heartpage = new BookPage() { Type = PageType.Heart, Id = BookPages.Count};
             BookPages.Add(heartpage);
 
             int currentIndex = 0;
@@ -187,7 +185,7 @@ namespace VelbeTro.DroidNative
             }
 
             /// <summary>
-            /// Pages are built by type: Cover, Summary and HeartPage have their own views, and any
+            /// Pages are built by type: Cover, Scroll and Heart have their own views, and any
             /// other type becomes a text page.
             /// </summary>
             public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)
@@ -204,7 +202,7 @@ namespace VelbeTro.DroidNative
                     coverPage.Tag = position;
                     return coverPage;
                 }
-                else if (bookPage.Type == PageType.Summary)
+                else if (bookPage.Type == PageType.Scroll)
                 {
                     var scrollPage = new StoryScrollPageView(Context, SelectedBook, bookPage, SelectedStory, mListener);
                     scrollPage.BuildUI();
@@ -212,7 +210,7 @@ namespace VelbeTro.DroidNative
                     container.AddView(scrollPage);
                     return scrollPage;
                 }
-                else if (bookPage.Type == PageType.HeartPage)
+                else if (bookPage.Type == PageType.Heart)
                 {
                     var heartPage = new StoryHeartPageView(Context, SelectedBook, bookPage, SelectedStory, mListener);
                     heartPage.BuildUI();

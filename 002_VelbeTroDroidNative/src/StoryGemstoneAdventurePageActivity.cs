@@ -5,13 +5,11 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Support.V4.View;
-using Com.Google.Analytics.Tracking.Android;
 
 
 namespace VelbeTro.DroidNative
@@ -274,7 +272,7 @@ namespace VelbeTro.DroidNative
             // The next activity reads these statics in its OnCreate, so they must be set before
             // StartActivity.
             StoryCarouselPageActivity.SelectedStory = StoryGemstoneAdventurePageActivity.SelectedStory;
-            StoryCarouselPageActivity.CurrentStoryGroup = StoryGroupItem.One;
+            StoryCarouselPageActivity.CurrentStoryGroup = StoryGroupItem.Babylon;
 
 
             SoundService.Stop();

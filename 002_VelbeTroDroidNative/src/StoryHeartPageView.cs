@@ -4,7 +4,6 @@ using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using SolvaNexNative;
 
 namespace VelbeTro.DroidNative {
 	/// <summary>

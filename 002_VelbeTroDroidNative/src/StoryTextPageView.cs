@@ -6,9 +6,7 @@ using Android.Views;
 using Android.Util;
 using System.Diagnostics;
 using Android.Widget;
-using Android.Provider;
 using Android.Graphics;
-using VelbeTro.ViewModels;
 using VelbeTro;
 using Android.Support.V4.View;
 using System.Linq;
@@ -66,14 +64,14 @@ namespace VelbeTro.DroidNative
 
 				// Wider pages get a 65% wide scroll background instead of 50%, and the text
 				// scroller below is kept 5% narrower and slightly inset inside it.
-				if (SelectedBookPage.TextScrollWidth == TextScrollWidth.Wider) {
+				if (SelectedBookPage.TextScrollWidth == TextScrollWidth.Wide) {
 					AddChildren (ScrollImage, .01f, .01f, .65f, .88f);
 				} else {
 					AddChildren (ScrollImage, .01f, .01f, .50f, .88f);
 				}
 
 				TextScrollView = new ScrollView (mContext);
-				if (SelectedBookPage.TextScrollWidth == TextScrollWidth.Wider) {
+				if (SelectedBookPage.TextScrollWidth == TextScrollWidth.Wide) {
 					AddChildren (TextScrollView, .01f, .03f, .6f, .85f);
 				} else {
 					AddChildren (TextScrollView, .01f, .03f, .45f, .85f);
