@@ -1,6 +1,5 @@
 // Stands in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: bitmaps decode from files
 // on disk (drawables decode to blank bitmaps), colours, typefaces, drawables.
-using System;
 using System.Globalization;
 using System.IO;
 using Android.Content.Res;

@@ -131,8 +131,6 @@ namespace Android.Media
 		int position;
 		DateTime? startedAt;
 
-		public event EventHandler Completion;
-
 		public bool IsPlaying { get { return startedAt != null; } }
 
 		public int CurrentPosition
