@@ -132,12 +132,19 @@ namespace Android.App
 				Post(action);
 		}
 
-		/// <summary>Runs the queued work (and what it queues in turn), then lays out the top activity.</summary>
-		public static void RunPending()
+		/// <summary>
+		/// Runs the queued work (and what it queues in turn), then lays out the top activity; false when
+		/// there was no work.
+		/// </summary>
+		public static bool RunPending()
 		{
 			Action action;
+			bool ran = false;
 			while (queue.TryDequeue(out action))
+			{
 				action();
+				ran = true;
+			}
 			var top = Top;
 			if (top != null && top.ContentView != null)
 			{
@@ -149,7 +156,11 @@ namespace Android.App
 				}
 			}
 			while (queue.TryDequeue(out action))
+			{
 				action();
+				ran = true;
+			}
+			return ran;
 		}
 
 		public static void StartActivity(Intent intent)

@@ -100,11 +100,15 @@ namespace Android.Phone
 			return text;
 		}
 
+		/// <summary>Runs queued work until the UI queue and the thread pool have been quiet a while (at most 2s).</summary>
 		static void Settle()
 		{
-			ActivityThread.RunPending();
-			Thread.Sleep(100);
-			ActivityThread.RunPending();
+			var end = DateTime.UtcNow.AddSeconds(2);
+			for (int quiet = 0; quiet < 4 && DateTime.UtcNow < end; )
+			{
+				quiet = ActivityThread.RunPending() || ThreadPool.PendingWorkItemCount > 0 ? 0 : quiet + 1;
+				Thread.Sleep(25);
+			}
 		}
 
 		static void Wait(double seconds)
