@@ -85,35 +85,47 @@ namespace VelbeTro.DroidNative
 
 		public void Play()
 		{
-			if (player != null)
+			lock (this)
 			{
-				player.Start();
+				if (player != null)
+				{
+					player.Start();
+				}
 			}
 		}
 
 		public void Pause()
 		{
-			if (player != null)
+			lock (this)
 			{
-				player.Pause();
+				if (player != null)
+				{
+					player.Pause();
+				}
 			}
 		}
 
 		public void Stop()
 		{
-			if (player != null)
+			lock (this)
 			{
-				player.Stop();
-				player.Prepare();
+				if (player != null)
+				{
+					player.Stop();
+					player.Prepare();
+				}
 			}
 		}
 
 		public Task GoToAsync(double position)
 		{
 			return Task.Run(() => {
-				if (player != null)
+				lock (this)
 				{
-					player.SeekTo((int)(position * 1000));
+					if (player != null)
+					{
+						player.SeekTo((int)(position * 1000));
+					}
 				}
 			});
 		}

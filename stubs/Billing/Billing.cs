@@ -150,7 +150,7 @@ namespace play.billing.v3
 		public Task<T> SendRequest<T>(Request request) where T : Response
 		{
 			if (!connected)
-				return Task.FromResult((T)new Response { Success = false, Message = "Not connected" });
+				throw new InvalidOperationException("BillingService: not connected");
 			var purchases = request as GetPurchases;
 			if (purchases != null)
 				return Task.FromResult((T)(Response)new GetPurchasesResponse { Success = true, PurchasedItems = Store.Owned.Select(s => new Purchase { Sku = s }).ToList() });
