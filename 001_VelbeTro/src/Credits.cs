@@ -60,7 +60,7 @@ namespace VelbeTro
 			Content = MainLayout;
 
 			BuyThisAppButton.Tapped = () => Navigation.PushModalAsync(new BuyThisAppPage { PreviousPage = this });
-			BackButton.Tapped = () => Navigation.PopModalAsync();
+			BackButton.Tapped = () => Navigation.PushModalAsync(new AdventureTentPage { PreviousPage = this });
 		}
 	}
 }

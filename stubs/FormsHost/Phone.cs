@@ -52,10 +52,11 @@ namespace FormsHost
 			StoryQuizPage.QuizSoundService = new PhoneSound(log);
 			AdventureScrollPage.OpenScrollSoundService = new PhoneSound(log);
 			BasePage.PurchaseManager = Store = new PhoneStore(catalogue ?? new Product[0], log);
+			Store.Initialise();
 			Resolver.Register<IDevice>(new PhoneDevice());
 
 			App = new App();
-			App.NavigationProxy.Inner = Navigation = new PhoneNavigation(App);
+			App.NavigationProxy.Inner = Navigation = new PhoneNavigation(App) { Showing = page => Views() };
 			Navigation.Start();
 		}
 

@@ -17,6 +17,9 @@ namespace FormsHost
 		readonly List<Page> modals = new List<Page>();
 		bool appearing;
 
+		/// <summary>Run as a page is shown, before it appears (when the phone builds its renderers).</summary>
+		public Action<Page> Showing { get; set; }
+
 		public PhoneNavigation(Application app)
 		{
 			this.app = app;
@@ -58,6 +61,7 @@ namespace FormsHost
 			var proxy = (NavigationProxy)page.Navigation;
 			if (proxy.Inner == null)
 				proxy.Inner = app.NavigationProxy;
+			Showing?.Invoke(page);
 			appearing = true;
 			try
 			{
