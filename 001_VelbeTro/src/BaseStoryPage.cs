@@ -272,12 +272,12 @@ namespace VelbeTro
 		protected override void Dispose (Boolean disposing)
 		{
 			// The cleanup runs later on the main thread, but base.Dispose below runs right away,
-			// so base teardown happens before these fields are cleared.
+			// so whether this is a second cleanup is read now; BuildUI resets _disposed to false so
+			// a rebuilt page can be disposed again.
+			var disposed = _disposed;
 			Device.BeginInvokeOnMainThread(() => 
 			{
-				// Guards against a second cleanup; BuildUI resets _disposed to false so a rebuilt
-				// page can be disposed again.
-				if (!_disposed)
+				if (!disposed)
 				{
 					if (disposing)
 					{

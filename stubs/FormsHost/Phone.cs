@@ -192,8 +192,15 @@ namespace FormsHost
 				image.Tapped?.Invoke();
 			else if (view is Button button)
 				((IButtonController)button).SendClicked();
-			foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
-				tap.SendTapped(view);
+			// A tap on a view without its own handler reaches the nearest layout around it that has one.
+			for (var target = view; target != null; target = target.Parent as View)
+			{
+				var taps = target.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+				foreach (var tap in taps)
+					tap.SendTapped(target);
+				if (taps.Count > 0 || view is Button || (view as SolvaNexImage)?.Tapped != null)
+					break;
+			}
 		}
 
 		void Swipe(int step)

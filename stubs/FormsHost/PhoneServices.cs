@@ -22,8 +22,8 @@ namespace FormsHost
 	}
 
 	/// <summary>
-	/// An audio player without audio: prints what it is asked to play, and a played file ends
-	/// after Length on the main-thread clock (PlayAsync's task completes, SoundFileFinished is raised).
+	/// An audio player without audio: prints what it is asked to play (and from where), and a
+	/// file ends Length after it starts or resumes playing, on the main-thread clock (PlayAsync's task completes, SoundFileFinished is raised).
 	/// </summary>
 	public class PhoneSound : ISoundService
 	{
@@ -55,11 +55,11 @@ namespace FormsHost
 		{
 			if (CurrentFile == null)
 				return;
-			log.WriteLine("sound: play " + CurrentFile);
+			log.WriteLine("sound: play " + CurrentFile + (position > 0 ? " from " + position.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) : ""));
 			var thisRun = ++run;
 			IsPlaying = true;
 			startedAt = DateTime.UtcNow;
-			Device.StartTimer(Length - TimeSpan.FromSeconds(position), () =>
+			Device.StartTimer(Length, () =>
 			{
 				if (thisRun == run)
 					End(true);
