@@ -1,5 +1,5 @@
 // Stands in for the Google Play in-app billing v3 library (play.billing.v3) as far as the app calls it:
-// a store with the catalogue it is given; nothing is owned, and every buy comes back unpaid unless a
+// a store with the catalogue and owned items it is given (none by default); every buy comes back unpaid unless a
 // test's own call (Store.MarkPaid) has marked that product paid.
 using System;
 using System.Collections.Generic;
@@ -30,7 +30,8 @@ namespace play.billing.v3
 			return paid.Contains(sku);
 		}
 
-		internal static void Own(string sku)
+		/// <summary>Owns a product, as a paid buy does; a test may also give the store items owned before.</summary>
+		public static void Own(string sku)
 		{
 			if (!owned.Contains(sku))
 				owned.Add(sku);
@@ -164,6 +165,7 @@ namespace play.billing.v3
 			// The purchase screen: it returns Ok with response code 0 only for a paid product.
 			activity.RunOnUiThread(() =>
 			{
+				ActivityThread.Output.WriteLine("store: buy {0}: {1}", buy.Sku, Store.IsPaid(buy.Sku) ? "paid" : "unpaid");
 				var data = new Intent().PutExtra(ResponseCode, Store.IsPaid(buy.Sku) ? 0 : 1);
 				activity.DispatchActivityResult(buy.RequestId, Store.IsPaid(buy.Sku) ? Result.Ok : Result.Canceled, data);
 			});

@@ -1,6 +1,7 @@
 // Stands in for an Android phone: it starts the app's MainLauncher activity on the Android stand-in and
 // shows the top activity as text lines "[n] Type name detail", driven by commands (screen, tap, swipe,
-// back, wait, answer, quit) from standard input or from a test.
+// back, wait, answer, quit) from standard input or from a test. Options: --data DIR, --catalogue
+// sku=price,... (the store's products), --start Name (an activity opened after the launcher).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +14,7 @@ using Android.Graphics.Drawables;
 using Android.Support.V4.View;
 using Android.Views;
 using Android.Widget;
+using play.billing.v3;
 
 namespace Android.Phone
 {
@@ -246,8 +248,17 @@ namespace Android.Phone
 			var dataIndex = Array.IndexOf(args, "--data");
 			var dataDir = dataIndex >= 0 && dataIndex + 1 < args.Length ? args[dataIndex + 1] : Path.Combine(Path.GetTempPath(), "velbetro-android");
 			var phone = new Phone(dataDir);
+			// --catalogue sku=price,sku=price: the products the store lists, with their prices.
+			var catalogueIndex = Array.IndexOf(args, "--catalogue");
+			if (catalogueIndex >= 0 && catalogueIndex + 1 < args.Length)
+				foreach (var item in args[catalogueIndex + 1].Split(','))
+					Store.Catalogue.Add(new SkuDetail { Sku = item.Split('=')[0], Price = item.Split('=')[1], Description = "" });
 			var launcher = FindLauncher();
 			Console.Write(phone.Start(new Intent(null, launcher)));
+			// --start Name: opens that activity of the app once the launcher has run.
+			var startIndex = Array.IndexOf(args, "--start");
+			if (startIndex >= 0 && startIndex + 1 < args.Length)
+				Console.Write(phone.Start(new Intent(null, launcher.Assembly.GetTypes().Single(t => t.Name == args[startIndex + 1]))));
 			string line;
 			while (!phone.Quit && (line = Console.ReadLine()) != null)
 				Console.Write(phone.Send(line));
