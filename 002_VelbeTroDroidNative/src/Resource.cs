@@ -47,6 +47,24 @@ namespace VelbeTro.DroidNative
 			public const int jonahscroll = 0x7f020024;
 			public const int jonahfish = 0x7f020025;
 			public const int nineveh = 0x7f020026;
+			public const int skybackground = 0x7f020027;
+			public const int woodbg = 0x7f020028;
+			public const int swallowedbyafishscroll = 0x7f020029;
+			public const int throwntothelionsscroll = 0x7f02002a;
+			public const int savedbyadonkeyscroll = 0x7f02002b;
+			public const int facingthegiantscroll = 0x7f02002c;
+			public const int thegreatfloodscroll = 0x7f02002d;
+			public const int birthofthekingscroll = 0x7f02002e;
+			public const int escapefromegyptscroll = 0x7f02002f;
+			public const int pathtofreedomscroll = 0x7f020030;
+			public const int shipwreckedscroll = 0x7f020031;
+			public const int postrightcomingsoon = 0x7f020032;
+			public const int mysteryscroll = 0x7f020033;
+			public const int shipwreckedmystery = 0x7f020034;
+			public const int judah = 0x7f020035;
+			public const int zebulun = 0x7f020036;
+			public const int dan = 0x7f020037;
+			public const int reuben = 0x7f020038;
 		}
 	}
 }

@@ -13,5 +13,9 @@ namespace VelbeTro.DroidNative
 		public static readonly string DiscoveryArkSound = "discoveryArkSound.m4a";
 		public static readonly string StoryCoverPageSound = "adventureCoverMusic.m4a";
 		public static readonly string HeartSound = "heartSound.m4a";
+		public static readonly string DonkeyChooseAdventure = "donkey1.m4a";
+		public static readonly string HomePageMusic = "adventureMapsMusic.m4a";
+		public static readonly string AdventureTentMusic = "adventureTentMusic.m4a";
+		public static readonly string QuizQuestionSound = "enterSound.m4a";
 	}
 }
