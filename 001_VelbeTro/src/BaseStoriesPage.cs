@@ -588,7 +588,7 @@ namespace VelbeTro
                 DownloadOverlay.Opacity = 1;
             });
 
-            var fs = new AzureBlobFileSystem(Azure.StorageAccountName, Azure.StorageAccessKey);
+            AzureBlobFileSystem fs = null;
 
             // Parts are appended to this file, so it must not hold bytes from an earlier unrelated
             // run; resuming relies on it still holding parts 1 to LastCompletedDownloadPart.
@@ -604,6 +604,9 @@ namespace VelbeTro
                     // and the empty path still runs extraction.
                     if (lastCompletedPart > story.DownloadParts) break;
 
+                    // Made inside the try: without the server its construction fails as "Receiving Failed!".
+                    if (fs == null)
+                        fs = new AzureBlobFileSystem(Azure.StorageAccountName, Azure.StorageAccessKey);
 
                     // Blob names carry a three-digit part suffix, e.g. part 7 of "X.zip" is
                     // "X.zip.007".
