@@ -26,11 +26,18 @@ namespace VelbeTro.Tests
 
 		public FormsDownloadTests()
 		{
+			PublishBook(0);
+		}
+
+		/// <summary>Publishes the story's zip (a Book.xml with the given gem and its cover) in 3 parts.</summary>
+		void PublishBook(int gem)
+		{
+			parts.Clear();
 			var zip = new MemoryStream();
 			using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
 			{
 				using (var book = new StreamWriter(archive.CreateEntry("Book.xml").Open()))
-					book.Write("<Book Title=\"Thrown to the Lions\" CoverImage=\"lionsCover.jpg\" Gem=\"0\"><BookPages /></Book>");
+					book.Write("<Book Title=\"Thrown to the Lions\" CoverImage=\"lionsCover.jpg\" Gem=\"" + gem + "\"><BookPages /></Book>");
 				archive.CreateEntry("lionsCover.jpg").Open().Dispose();
 			}
 			var bytes = zip.ToArray();
@@ -156,6 +163,14 @@ namespace VelbeTro.Tests
 			Assert.Equal(new[] { "Downloading... 33.33%", "Downloading... 66.67%", "Extracting...", "Extracting Failed!" }, texts);
 			Assert.True(Saved.DownloadComplete);
 			Assert.False(Saved.ExtractionComplete);
+		}
+
+		[Fact]
+		public void ABookWithAGemOutsideTheFiveNamedStoriesOpensTheGemstonePage()
+		{
+			PublishBook(1);
+			Start();
+			Assert.Contains("== StoryGemstoneAdventurePage ==", TapLions());
 		}
 	}
 }
