@@ -20,7 +20,7 @@ namespace VelbeTro.DroidNative
 		{
 			if (!uri.Path.StartsWith(StoryImagePath))
 			{
-				throw new FileNotFoundException(uri.ToString());
+				throw new Java.IO.FileNotFoundException(uri.ToString());
 			}
 			var file = uri.Path.Substring(StoryImagePath.Length);
 			var filesDir = Context.FilesDir.AbsolutePath;
@@ -32,7 +32,7 @@ namespace VelbeTro.DroidNative
 					var entry = archive.Cast<ZipEntry>().FirstOrDefault(e => e.IsFile && (e.Name == file || e.Name.EndsWith("/" + file)));
 					if (entry == null)
 					{
-						throw new FileNotFoundException(uri.ToString());
+						throw new Java.IO.FileNotFoundException(uri.ToString());
 					}
 					Directory.CreateDirectory(Path.GetDirectoryName(cached));
 					using (var source = archive.GetInputStream(entry))

@@ -191,16 +191,29 @@ namespace Android.Content
 		{
 			if (uri.Scheme == "file")
 				return File.OpenRead(uri.Path);
-			var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+			var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
 				.FirstOrDefault(t => t.GetCustomAttributes<ContentProviderAttribute>().Any(p => p.Authorities.Contains(uri.Authority)));
 			if (type == null)
-				throw new FileNotFoundException("No content provider: " + uri);
+				throw new Java.IO.FileNotFoundException("No content provider: " + uri);
 			var provider = (ContentProvider)Activator.CreateInstance(type);
 			provider.Context = context;
 			var descriptor = provider.OpenFile(uri, "r");
 			if (descriptor == null)
-				throw new FileNotFoundException(uri.ToString());
+				throw new Java.IO.FileNotFoundException(uri.ToString());
 			return descriptor.Open();
+		}
+
+		/// <summary>An assembly's types, less those whose own references are not to be had.</summary>
+		static IEnumerable<Type> LoadableTypes(Assembly assembly)
+		{
+			try
+			{
+				return assembly.GetTypes();
+			}
+			catch (ReflectionTypeLoadException e)
+			{
+				return e.Types.Where(t => t != null);
+			}
 		}
 	}
 }

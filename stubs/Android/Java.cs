@@ -100,6 +100,14 @@ namespace Java.Lang.Reflect
 
 namespace Java.IO
 {
+	/// <summary>What the platform throws for a file or content address it cannot open.</summary>
+	public class FileNotFoundException : Java.Lang.Exception
+	{
+		public FileNotFoundException(string message) : base(message)
+		{
+		}
+	}
+
 	public class File : Java.Lang.Object
 	{
 		public File(string path)
