@@ -22,7 +22,9 @@ namespace VelbeTro
         private CloudStorageAccount StorageAccount { get; set; }
         public AzureBlobFileSystem(string accountName, string accessKey)
         {
-            BlobClient = new CloudStorageAccount(new StorageCredentials(accountName, accessKey), new Uri(Globals.Azure.StorageLocation), null, null, null).CreateCloudBlobClient();
+            var credentials = new StorageCredentials(accountName, accessKey);
+            var location = Environment.GetEnvironmentVariable("VELBETRO_STORAGE_LOCATION");
+            BlobClient = (location == null ? new CloudStorageAccount(credentials, true) : new CloudStorageAccount(credentials, new Uri(location), null, null, null)).CreateCloudBlobClient();
 
             _blobContainers = new Dictionary<string, CloudBlobContainer>()
                                   {

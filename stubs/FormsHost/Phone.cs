@@ -72,7 +72,6 @@ namespace FormsHost
 				case "screen": log.Write(Screen()); break;
 				case "tap": Tap(arg); Settle(); break;
 				case "swipe": Swipe(arg == "left" ? 1 : -1); Settle(); break;
-				case "back": Back(); Settle(); break;
 				case "wait": Platform.Pump(TimeSpan.FromSeconds(double.Parse(arg, System.Globalization.CultureInfo.InvariantCulture))); break;
 				case "answer": Answer(arg); Settle(); break;
 				case "quit": HasQuit = true; break;
@@ -211,14 +210,6 @@ namespace FormsHost
 			var index = carousel.Children.IndexOf(carousel.CurrentPage) + step;
 			if (index >= 0 && index < carousel.Children.Count)
 				carousel.CurrentPage = carousel.Children[index];
-		}
-
-		void Back()
-		{
-			if (Navigation.ModalStack.Count > 0)
-				Navigation.PopModalAsync();
-			else
-				Navigation.PopAsync();
 		}
 
 		/// <summary>The parental gate a BuyButton's renderer shows: a grown-up question at the prompt.</summary>

@@ -98,7 +98,7 @@ namespace VelbeTro.Tests
 			Assert.Contains("== StoryCarouselPage > StoryCoverPage ==", printed);
 			Assert.EndsWith("stories/ThrownToTheLions/lionsCover.jpg", printed.Split('\n').First(l => l.Contains("PageImage")).Trim());
 
-			phone.Run("back");
+			phone.Run("tap BackButton");
 			printed = phone.Run("tap BuyButtons[1]") + phone.Run("screen");
 			Assert.DoesNotContain("gate:", printed);
 			Assert.Contains("== StoryCarouselPage > StoryCoverPage ==", printed);

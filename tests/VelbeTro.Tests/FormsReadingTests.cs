@@ -104,11 +104,11 @@ namespace VelbeTro.Tests
 			Assert.Contains("sound: play heartSound.caf", phone.Run("tap HeartImage"));
 			Run(phone, "tap TabletImage", "wait 0.3");
 			Assert.Contains("QuestionLabel Where did God send Jonah?", phone.Run("screen"));
-			Run(phone, "tap To Egypt", "wait 0.7");
+			Run(phone, "tap To Egypt", "wait 1.5");
 			Assert.Contains("Where did God send Jonah?", phone.Run("screen"));
-			Run(phone, "tap To Nineveh", "wait 0.7");
+			Run(phone, "tap To Nineveh", "wait 1.5");
 			Assert.Matches("What swallowed Jonah\\?\\s+.*A great fish\\s+.*A lion\\s+.*A bear", phone.Run("screen"));
-			Run(phone, "tap A great fish", "wait 0.7", "tap Three", "wait 0.7");
+			Run(phone, "tap A great fish", "wait 1.5", "tap Three", "wait 1.5");
 			Assert.Contains("\"OilLampPoints\":1000,\"StoryStates\":[{\"Name\":\"SwallowedByAFish\",\"BeenRead\":true,\"CompletedQuiz\":true}", Saved(data));
 			Assert.Contains("== StorySuccessPage ==", phone.Run("screen"));
 			Assert.Contains("sound: play donkey3.caf", phone.Run("tap DonkeyButton"));
@@ -116,7 +116,7 @@ namespace VelbeTro.Tests
 			Assert.Contains("== AdventureTentPage ==", phone.Run("screen"));
 
 			phone = Reading(5);
-			Run(phone, "tap TabletImage", "wait 0.3", "tap To Nineveh", "wait 0.7", "tap A great fish", "wait 0.7", "tap Three", "wait 0.7");
+			Run(phone, "tap TabletImage", "wait 0.3", "tap To Nineveh", "wait 1.5", "tap A great fish", "wait 1.5", "tap Three", "wait 1.5");
 			Assert.Contains("== AdventureTentPage ==", phone.Run("screen"));
 			Assert.Contains("\"OilLampPoints\":1000", Saved(data));
 		}

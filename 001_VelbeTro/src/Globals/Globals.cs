@@ -224,11 +224,7 @@ namespace VelbeTro.Globals
 		/// here derives one from the other.
 		/// </summary>
 		public static readonly string StorageConnectionString = "DefaultEndpointsProtocol=http;AccountName=velbetro;AccountKey=<storage-account-key>";
-		/// <summary>
-		/// The blob endpoint; VELBETRO_STORAGE_LOCATION (and VELBETRO_STORAGE_KEY for the key) given at
-		/// start point the app at another server, such as a local emulator.
-		/// </summary>
-		public static readonly string StorageLocation = Environment.GetEnvironmentVariable("VELBETRO_STORAGE_LOCATION") ?? "http://velbetro.blob.core.windows.net/";
+		public static readonly string StorageLocation = "http://velbetro.blob.core.windows.net/";
 		public static readonly string StorageAccountName = "velbetro";
 		public static readonly string StorageAccessKey = Environment.GetEnvironmentVariable("VELBETRO_STORAGE_KEY") ?? "<storage-account-key>";
 		/// <summary>
