@@ -126,6 +126,8 @@ namespace VelbeTro
 					BackgroundSoundService.PlayAsync (Globals.Sounds.AdventureTentMusic,"");
 				} else {
 					BackgroundSoundService.PlayAsync (Globals.Sounds.AdventureTentMusic);
+					// Removed first, so appearing again leaves one subscription for Dispose to remove.
+					BackgroundSoundService.SoundFileFinished -= AdventureTentPageSoundFinishedHandler;
 					BackgroundSoundService.SoundFileFinished += AdventureTentPageSoundFinishedHandler;
 				}								
 			});

@@ -60,14 +60,13 @@ namespace VelbeTro
         }
 
         /// <summary>
-        /// Strips the root folder to form the blob name, for example "stories/book1/part2" gives
-        /// container "stories" and blob "book1/part2". Replace removes every occurrence of the root
-        /// text, not just the leading one, and an empty remainder makes Substring throw.
+        /// Strips the leading root folder to form the blob name, for example "stories/book1/part2"
+        /// gives container "stories" and blob "book1/part2". An empty remainder makes Substring throw.
         /// </summary>
         private CloudBlockBlob GetBlob(string filePath)
         {
             string rootFolder = Utils.GetRootFolder(filePath);
-            string tempFile = filePath.Replace(rootFolder, string.Empty);
+            string tempFile = filePath.Substring(rootFolder.Length);
             if (tempFile.Substring(0, 1).Equals("/"))
             {
                 tempFile = tempFile.Substring(1, tempFile.Length - 1);

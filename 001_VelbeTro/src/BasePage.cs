@@ -112,9 +112,10 @@ namespace VelbeTro {
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // Every page disposes itself whenever it disappears, including when another page is
-            // pushed over it. Derived pages must not use their controls after this.
-            Dispose();
+            // Off Android pages are shown modally and never shown again, so a page disposes itself
+            // once it disappears. On Android the back key shows a covered page again, so it is kept.
+            if (TargetPlatform != TargetPlatform.Android)
+                Dispose();
         }
 
         #region "IDisposable"

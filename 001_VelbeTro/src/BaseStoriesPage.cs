@@ -78,10 +78,10 @@ namespace VelbeTro
                     {
                         if (TargetPlatform == TargetPlatform.Android)
                         {
-                            // On Android, when the page we came from is already this kind of page,
+                            // On Android, when the page we came from already shows this story,
                             // going back to it replaces pushing a new one, keeping the stack from
                             // growing on back-and-forth.
-                            if(PreviousPage is StoryGemstoneAdventurePage)
+                            if(PreviousPage is StoryGemstoneAdventurePage && story.Name.Equals(((StoryGemstoneAdventurePage)PreviousPage).SelectedStory.Name))
                             {
                                 Navigation.PopAsync();
                                 return;
@@ -99,7 +99,7 @@ namespace VelbeTro
                     {
                         if (TargetPlatform == TargetPlatform.Android)
                         {
-                            if(PreviousPage is StoryCarouselPage)
+                            if(PreviousPage is StoryCarouselPage && story.Name.Equals(((StoryCarouselPage)PreviousPage).SelectedStory?.Name))
                             {
                                 Navigation.PopAsync();
                                 return;
@@ -262,7 +262,7 @@ namespace VelbeTro
                              SoundService.PlayAsync(Sounds.DonkeyChooseAdventure, null).ContinueWith(
                                  t2 =>
                                  {
-                                     SpeechBubbleLayout.FadeTo(0, 300, Easing.Linear);
+                                     Device.BeginInvokeOnMainThread(() => SpeechBubbleLayout.FadeTo(0, 300, Easing.Linear));
                                  });
                          });
 
@@ -302,28 +302,35 @@ namespace VelbeTro
                      }
                      else
                      {
-                         // Elsewhere the three-second wait blocks the tap handler itself before
-                         // switching to home music.
-                         Utils.Sleep(3000);
-                         SpeechBubbleLayout.Opacity = 0;
+                         // Elsewhere a main-thread timer waits three seconds before switching to
+                         // home music, so the bubble is drawn meanwhile.
+                         Device.StartTimer(TimeSpan.FromMilliseconds(3000), () =>
+                         {
+                             // A page left meanwhile is gone: its sounds are not touched.
+                             if (_disposed)
+                                 return false;
 
-                         SoundService.Stop();
-                         BackgroundSoundService.Stop();
+                             SpeechBubbleLayout.Opacity = 0;
 
-                         SoundService.SetMediaAsync(Sounds.HomePageMusic).ContinueWith(
-                             t1 =>
-                             {
-                                 if (TargetPlatform == TargetPlatform.Android)
+                             SoundService.Stop();
+                             BackgroundSoundService.Stop();
+
+                             SoundService.SetMediaAsync(Sounds.HomePageMusic).ContinueWith(
+                                 t1 =>
                                  {
-                                     SoundService.PlayAsync(Sounds.HomePageMusic, "");
-                                 }
-                                 else
-                                 {
-                                     SoundService.PlayAsync(Sounds.HomePageMusic, null);
-                                 }
-                             });
+                                     if (TargetPlatform == TargetPlatform.Android)
+                                     {
+                                         SoundService.PlayAsync(Sounds.HomePageMusic, "");
+                                     }
+                                     else
+                                     {
+                                         SoundService.PlayAsync(Sounds.HomePageMusic, null);
+                                     }
+                                 });
 
-                         isDonkeyPlaying = false;
+                             isDonkeyPlaying = false;
+                             return false;
+                         });
                      }
                  };
 
@@ -479,7 +486,7 @@ namespace VelbeTro
                         ).FromAttributedXml<Book>() as Book;
                     if (TargetPlatform == TargetPlatform.Android)
                     {
-                        if(PreviousPage is StoryGemstoneAdventurePage)
+                        if(PreviousPage is StoryGemstoneAdventurePage && story.Name.Equals(((StoryGemstoneAdventurePage)PreviousPage).SelectedStory.Name))
                         {
                             Navigation.PopAsync();
                             return;

@@ -658,6 +658,8 @@ namespace VelbeTro
 
                     BuyAllGlow.ShouldDisposeImage = true;
                     BuySingleGlow.ShouldDisposeImage = true;
+                    RestorePurchasesGlow.ShouldDisposeImage = true;
+                    RestorePurchasesButton.ShouldDisposeImage = true;
 
                     BackgroundImage.DisposeImageIfNotNull();
                     

@@ -115,6 +115,8 @@ namespace VelbeTro
 				else
 				{
 					BackgroundSoundService.PlayAsync(Sounds.AdventureTentMusic);
+					// Removed first, so appearing again leaves one subscription for Dispose to remove.
+					BackgroundSoundService.SoundFileFinished -= BuyThisAppPageSoundFinishedHandler;
 					BackgroundSoundService.SoundFileFinished += BuyThisAppPageSoundFinishedHandler;
 				}
 			});

@@ -186,8 +186,8 @@ namespace VelbeTro
                     BasePage.SoundService.PlayAsync(Globals.Sounds.HomePageMusic);
                 }
 
-                // The loop-restart handler is attached only here, outside Android. Dispose removes
-                // it under the same platform condition.
+                // The loop-restart handler is attached only here, outside Android. OnDisappearing
+                // and Dispose remove it under the same platform condition.
                 if (TargetPlatform != TargetPlatform.Android)
                 {
                     BasePage.SoundService.SoundFileFinished += HomePageSoundFinishedHandler;
@@ -207,6 +207,12 @@ namespace VelbeTro
 
         protected override void OnDisappearing()
         {
+            // The page stays undisposed, so its loop-restart handler goes here, or it would replay
+            // the other screens' sounds; OnAppearing attaches it again.
+            if (TargetPlatform != TargetPlatform.Android)
+            {
+                BasePage.SoundService.SoundFileFinished -= HomePageSoundFinishedHandler;
+            }
         }
 
         private void LoadStoriesPage(StoryGroupItem storyGroup)

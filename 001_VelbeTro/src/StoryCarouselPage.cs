@@ -206,6 +206,11 @@ namespace VelbeTro
 	    {
 	        base.OnAppearing();
 
+	        // Shown again on Android (back key): the page torn down when it disappeared is built and
+	        // made active again, with its neighbours.
+	        if (Device.OS == TargetPlatform.Android && ((BasePage)CurrentPage)._disposed)
+	            Device.BeginInvokeOnMainThread(cc);
+
 	        Device.BeginInvokeOnMainThread(delegate
 	        {
 	            // Cleanup the previous page, we can't do it in OnDisappearing because then when we resume or page backwards, 
@@ -217,9 +222,10 @@ namespace VelbeTro
         protected override void OnDisappearing()
 		{
 			base.OnDisappearing();
-		    // Disposing here is final. Once _disposed is set, every handler returns early and
-		    // ItemsSource is null, so the page cannot be shown again.
-		    Dispose(true);
+		    // Disposing is final: every handler returns early and ItemsSource is null. Off Android a
+		    // covered carousel is never shown again; on Android the back key shows it again.
+		    if (Device.OS != TargetPlatform.Android)
+		        Dispose(true);
 		}
 		
 		public void Dispose()
@@ -255,12 +261,15 @@ namespace VelbeTro
 				StyleId = "test";
 			}
 			
-			// Clean up managed object references, which will free up memory
-			var bookPages = ItemsSource as List<BookPage>;
-			if (bookPages != null) {
-				bookPages.Clear ();
+			// Clean up managed object references, which will free up memory; the finalizer leaves
+			// the bindable ItemsSource and its page list alone.
+			if (disposing) {
+				var bookPages = ItemsSource as List<BookPage>;
+				if (bookPages != null) {
+					bookPages.Clear ();
+				}
+				ItemsSource = null;
 			}
-			ItemsSource = null;
 			SelectedBook = null;
 			SelectedStory = null;
 			BookPages = null;

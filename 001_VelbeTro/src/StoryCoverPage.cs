@@ -117,7 +117,7 @@ namespace VelbeTro
 					}
 				else
 					if (TargetPlatform == TargetPlatform.Android)
-						if (PreviousPage is StoriesPagePhone)
+						if (PreviousPage is StoriesPageTablet)
 							Navigation.PopAsync ();
 						else {
 							var storiesPage = new StoriesPageTablet(CurrentStoryGroup)

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using VelbeTro.Controls;
@@ -172,25 +173,35 @@ namespace VelbeTro
                 {
                     SoundService.PlayAsync(Sounds.DonkeyFaithBeStrong, null).ContinueWith((t2) =>
                     {
-                        // The bubble fades only after the clip has finished playing.
-                        SpeechBubbleLayout.FadeTo(0, 300, Easing.Linear);
+                        // The bubble fades on the main thread only after the clip has finished
+                        // playing, unless the page is gone by then.
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            if (SpeechBubbleLayout != null)
+                                SpeechBubbleLayout.FadeTo(0, 300, Easing.Linear);
+                        });
                     });
                 });
 
-                // On Android the bubble is hidden 4000 ms after the tap. The change is posted to
-                // the main thread because the continuation is not guaranteed to run there.
+                // The bubble is hidden 4000 ms after the tap, on the main thread (on Android the
+                // continuation is not guaranteed to run there), unless the page is gone by then.
                 if (TargetPlatform == TargetPlatform.Android)
                     Task.Delay(4000).ContinueWith((t) =>
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            SpeechBubbleLayout.Opacity = 0;
+                            if (SpeechBubbleLayout != null)
+                                SpeechBubbleLayout.Opacity = 0;
                         });
                     });
                 else
                 {
-                    Utils.Sleep(4000);
-                    SpeechBubbleLayout.Opacity = 0;
+                    Device.StartTimer(TimeSpan.FromMilliseconds(4000), () =>
+                    {
+                        if (SpeechBubbleLayout != null)
+                            SpeechBubbleLayout.Opacity = 0;
+                        return false;
+                    });
                 }
             };
 

@@ -245,23 +245,26 @@ namespace VelbeTro
 					StoryScrollPage.DonkeyScrollSoundService.Stop();
 
 				// The media must be set before PlayAsync runs, so play is chained as a
-				// continuation. The fade starts only after playback finishes.
+				// continuation. The fade starts on the main thread only after playback finishes,
+				// unless the page is gone by then.
 				StoryScrollPage.DonkeyScrollSoundService.SetMediaAsync(VelbeTro.Globals.Sounds.DonkeyOpenScroll)
 					.ContinueWith((t) =>
 					{
 						StoryScrollPage.DonkeyScrollSoundService.PlayAsync(VelbeTro.Globals.Sounds.DonkeyOpenScroll)
 							.ContinueWith((t2) =>
 							{
-								this.SpeechBubbleLayout.FadeTo(0, 300);
-
+								Device.BeginInvokeOnMainThread(() =>
+								{
+									if (this.SpeechBubbleLayout != null)
+										this.SpeechBubbleLayout.FadeTo(0, 300);
+								});
 							});
 					});
 
 
 
-				// Android hides the bubble after a 2800 ms delay and goes back to the main thread
-				// to change Opacity. Other platforms wait 2800 ms inside the tap handler, then
-				// hide it directly.
+				// The bubble is hidden 2800 ms after the tap, on the main thread: Android after a
+				// delay task, other platforms on a timer. A page gone by then is left alone.
 				if (this.TargetPlatform == TargetPlatform.Android)
 				{
 					// fade out after 3 seconds
@@ -269,14 +272,19 @@ namespace VelbeTro
 					{
 						Device.BeginInvokeOnMainThread(() =>
 						{
-							SpeechBubbleLayout.Opacity = 0;
+							if (SpeechBubbleLayout != null)
+								SpeechBubbleLayout.Opacity = 0;
 						});
 					});
 				}
 				else
 				{
-					Utils.Sleep(2800);
-					this.SpeechBubbleLayout.Opacity = 0;
+					Device.StartTimer(TimeSpan.FromMilliseconds(2800), () =>
+					{
+						if (this.SpeechBubbleLayout != null)
+							this.SpeechBubbleLayout.Opacity = 0;
+						return false;
+					});
 				}
 			};
 

@@ -265,8 +265,13 @@ namespace VelbeTro
                 {
                     BasePage.SoundService.PlayAsync(Sounds.DonkeyHisWordLightPath).ContinueWith((t2) =>
                     {
-                        // The bubble fades out once the playback task completes.
-                        SpeechBubbleLayout.FadeTo(0, 300);
+                        // The bubble fades out on the main thread once the playback task
+                        // completes, unless the page is gone by then.
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            if (SpeechBubbleLayout != null)
+                                SpeechBubbleLayout.FadeTo(0, 300);
+                        });
                     });
                 });
 
@@ -274,18 +279,23 @@ namespace VelbeTro
                 if (TargetPlatform == TargetPlatform.Android)
                 {
                     // The delay continuation runs off the main thread, so the opacity change is
-                    // posted back to it.
+                    // posted back to it; a page disposed meanwhile has no layout left.
                     Task.Delay (4000).ContinueWith ((t) => {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            SpeechBubbleLayout.Opacity = 0;
+                            if (SpeechBubbleLayout != null)
+                                SpeechBubbleLayout.Opacity = 0;
                         });
                     });
                 }
                 else
                 {
-                    Utils.Sleep(4000);
-                    SpeechBubbleLayout.Opacity = 0;
+                    Device.StartTimer(System.TimeSpan.FromMilliseconds(4000), () =>
+                    {
+                        if (SpeechBubbleLayout != null)
+                            SpeechBubbleLayout.Opacity = 0;
+                        return false;
+                    });
                 }
             };
 

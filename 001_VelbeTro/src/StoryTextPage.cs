@@ -420,8 +420,8 @@ namespace VelbeTro
 						if (!SelectedStory.IsEmbedded) {
 							filePath = (BasePage.FileSystem.GetRealPath (Path.Combine (BasePage.FileSystem.StoriesPath, SelectedStory.Name, BookPage.AudioFileName)));
 						}
-						CurrentAudioFile = filePath;
 						await StorySoundService.SetMediaAsync(filePath + fileExtension);
+						CurrentAudioFile = filePath;
 					}
 
 					// Runs even when the file is unchanged, so pages that share one audio file

@@ -98,7 +98,7 @@ namespace VelbeTro
         /// <summary>
         /// Saves the UserSetings object to the user's file system
         /// </summary>
-        /// <returns>boolean</returns>
+        /// <returns>false when the file could not be written</returns>
         public static bool Save()
         {
             try
@@ -108,6 +108,7 @@ namespace VelbeTro
             }
             catch (Exception)
             {
+                return false;
             }
             return true;
         }

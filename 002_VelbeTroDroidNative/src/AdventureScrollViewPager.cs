@@ -122,9 +122,8 @@ namespace VelbeTro.DroidNative {
 						options.InSampleSize = 2;
 						options.InScaled = true;
 
-						var bitmap = BitmapFactory.DecodeStream(Context.ApplicationContext.ContentResolver.OpenInputStream(uri), 
-                            null, options);
-						imageView.SetImageBitmap(bitmap);
+						using (var stream = Context.ApplicationContext.ContentResolver.OpenInputStream(uri))
+							imageView.SetImageBitmap(BitmapFactory.DecodeStream(stream, null, options));
 						imageView.IsResourceDrawable = false;
 					}
 					catch(Java.Lang.Exception ex)

@@ -238,8 +238,8 @@ namespace VelbeTro.DroidNative
 					BitmapFactory.Options options = new BitmapFactory.Options();
 					// This uses buyButton.ImageName, not imageName, so a missing resource together
 					// with an empty name reaches Uri.Parse with that empty value.
-					Bitmap bmp = BitmapFactory.DecodeStream(Context.ContentResolver.OpenInputStream(Android.Net.Uri.Parse(buyButton.ImageName)), null, options);
-					imageView.SetImageBitmap(bmp);
+					using (var stream = Context.ContentResolver.OpenInputStream(Android.Net.Uri.Parse(buyButton.ImageName)))
+						imageView.SetImageBitmap(BitmapFactory.DecodeStream(stream, null, options));
 				}
 					
 

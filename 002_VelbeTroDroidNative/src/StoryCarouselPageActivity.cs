@@ -64,6 +64,7 @@ namespace VelbeTro.DroidNative
             if (this.Intent.Extras!=null)
                 currentIndex = this.Intent.Extras.GetInt("CurrentPage", 0);
 
+            DisplayPage = currentIndex;
             _viewPager = new ViewPager(this);
             adapter = new StoryPageAdapter(this, BookPages, this);
             _viewPager.Adapter = adapter;
@@ -143,6 +144,7 @@ namespace VelbeTro.DroidNative
 
             public override void OnPageSelected(int position)
             {
+                ((StoryCarouselPageActivity)viewPager.Context).DisplayPage = position;
                 // Tags are boxed ints, so FindViewWithTag(int) matches only by value equality;
                 // tags at -1 and Count give null.
                 var previousPage = (BaseStoryPageView)viewPager.FindViewWithTag(position - 1);

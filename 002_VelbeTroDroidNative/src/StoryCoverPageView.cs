@@ -76,7 +76,10 @@ namespace VelbeTro.DroidNative
             // Base buttons are added after the cover so they are drawn on top of it.
             base.BuildUI();
 
-			this.OnBecameActive();
+			// Only the page on screen starts its sound; a cover made as a neighbour waits for
+			// OnPageSelected.
+			if (((StoryCarouselPageActivity)act).DisplayPage == 0)
+				this.OnBecameActive();
 		}
 
         public override void OnBecameActive()

@@ -112,8 +112,8 @@ namespace VelbeTro.DroidNative
                     options.InSampleSize = 2;
                     options.InScaled = true;
 
-                    Bitmap bmp = BitmapFactory.DecodeStream(this.ContentResolver.OpenInputStream(Android.Net.Uri.Parse(imageName)), null, options);
-                    GemImage.SetImageBitmap(bmp);
+                    using (var stream = this.ContentResolver.OpenInputStream(Android.Net.Uri.Parse(imageName)))
+                        GemImage.SetImageBitmap(BitmapFactory.DecodeStream(stream, null, options));
                     // The flag records whether the image came from a bundled resource or a decoded
                     // bitmap.
                     GemImage.IsResourceDrawable = false;

@@ -35,12 +35,15 @@ namespace VelbeTro.Tests
 		}
 
 		[Fact]
-		public void CoverPlaysItsMusicAndSavesTheStoryState()
+		public void CoverPlaysItsMusicAndSavesTheStoryStateAndAFailedSaveSaysSo()
 		{
 			var phone = new Phone(data);
 			var printed = Run(phone, "wait 4", "tap BabelEnterImage", "tap BuyButtons[0]", "tap RightSpearButton", "wait 0.5");
 			Assert.Contains("sound: play adventureCoverMusic.caf", printed);
 			Assert.Contains("\"Name\":\"SwallowedByAFish\",\"BeenRead\":false", Saved(data));
+			File.Delete(Path.Combine(data, UserSettings.FilePath));
+			Directory.CreateDirectory(Path.Combine(data, UserSettings.FilePath));
+			Assert.False(UserSettings.Save());
 		}
 
 		[Fact]
@@ -83,11 +86,10 @@ namespace VelbeTro.Tests
 		public void ScrollPageDonkeyTalksAndTheScrollOpensTheAdventureScrollThatClosesBackToIt()
 		{
 			var phone = Reading(4);
-			var bubble = (VisualElement)typeof(StoryScrollPage).GetField("SpeechBubbleLayout", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(phone.Page);
-			var shown = false;
-			bubble.PropertyChanged += (s, e) => shown |= bubble.Opacity == 1;
 			Assert.Contains("sound: play donkey4.caf", phone.Run("tap DonkeyButton"));
-			Assert.True(shown);
+			Assert.Contains("SpeechBubbleImage speechBubble.png", phone.Run("screen"));
+			phone.Run("wait 3");
+			Assert.DoesNotContain("SpeechBubbleImage", phone.Run("screen"));
 			Assert.Contains("sound: play adventureScroll.caf", Run(phone, "tap ScrollImage", "wait 0.5"));
 			var screen = phone.Run("screen");
 			Assert.Contains("== AdventureScrollPage ==", screen);
@@ -112,6 +114,7 @@ namespace VelbeTro.Tests
 			Assert.Contains("\"OilLampPoints\":1000,\"StoryStates\":[{\"Name\":\"SwallowedByAFish\",\"BeenRead\":true,\"CompletedQuiz\":true}", Saved(data));
 			Assert.Contains("== StorySuccessPage ==", phone.Run("screen"));
 			Assert.Contains("sound: play donkey3.caf", phone.Run("tap DonkeyButton"));
+			Assert.Contains("SpeechBubbleImage speechBubble.png", phone.Run("screen"));
 			Run(phone, "tap RightSpearButton");
 			Assert.Contains("== AdventureTentPage ==", phone.Run("screen"));
 

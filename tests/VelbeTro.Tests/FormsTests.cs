@@ -44,12 +44,10 @@ namespace VelbeTro.Tests
 		public void DonkeyShowsTheBubbleAndPromptsThenHomeMusicPlays()
 		{
 			var phone = AtStories();
-			var bubble = (Element)phone.Page.GetType().BaseType.GetField("SpeechBubbleLayout", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(phone.Page);
-			var shown = false;
-			bubble.PropertyChanged += (s, e) => shown |= ((VisualElement)bubble).Opacity == 1;
-			var printed = phone.Run("tap DonkeyButton");
-			Assert.True(shown);
-			Assert.Matches("play donkey1.caf(.|\n)*play adventureMapsMusic.caf", printed);
+			Assert.Contains("play donkey1.caf", phone.Run("tap DonkeyButton"));
+			Assert.Contains("SpeechBubbleImage speechBubble.png", phone.Run("screen"));
+			Assert.Contains("play adventureMapsMusic.caf", phone.Run("wait 3.5"));
+			Assert.DoesNotContain("SpeechBubbleImage", phone.Run("screen"));
 		}
 
 		[Fact]
@@ -69,6 +67,10 @@ namespace VelbeTro.Tests
 			Assert.DoesNotContain("gate:", phone.Run("tap BuyButtons[0]"));
 			Assert.Contains("GemImage jonahGem.png", phone.Run("screen"));
 			Assert.Contains("sound: play donkey2.caf", phone.Run("tap DonkeyButton"));
+			Assert.Contains("SpeechBubbleImage speechBubble.png", phone.Run("screen"));
+			// The home page's music loop is gone with the home page: the donkey's line plays once.
+			Assert.DoesNotContain("play donkey2.caf", phone.Run("wait 4.5"));
+			Assert.DoesNotContain("SpeechBubbleImage", phone.Run("screen"));
 			phone.Run("tap RightSpearButton");
 			Assert.Contains("== StoryCarouselPage > StoryCoverPage ==", phone.Run("screen"));
 		}
