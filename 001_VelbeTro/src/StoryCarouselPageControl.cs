@@ -1,41 +1,47 @@
+using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace VelbeTro
 {
-    public class GlowView : Image
-    {
-        /// <summary>
-        /// Defaults to false. Setting it is the only disposal signal this class exposes.
-        /// </summary>
-        public static readonly BindableProperty ShouldDisposeImageProperty  = BindableProperty.Create<GlowView,bool>(p => p.ShouldDisposeImage, false);
+	public class StoryCarouselPageControl : CarouselPage
+	{
+	/// <summary>
+	/// Defaults to false, and changes raise property-changed notifications.
+	/// </summary>
+	public static readonly BindableProperty ShouldDisposeImageProperty  = BindableProperty.Create<StoryCarouselPageControl,bool>(p => p.ShouldDisposeImage, false);
 
-                public GlowView ()
-                {
+		public StoryCarouselPageControl ()
+		{
+
+			// Hides the bar when this page is hosted in a NavigationPage.
+			NavigationPage.SetHasNavigationBar (this, false);
+		}
 
 
-                }
+		/// <summary>
+		/// Only IDisposable is required of the page stored here.
+		/// </summary>
+		public IDisposable PreviousPage { get; set; }
 
+		public Book SelectedBook { get; set; }
 
-                public bool ShouldDisposeImage {
-                        get { return (bool)GetValue (ShouldDisposeImageProperty); }
-                        set { SetValue (ShouldDisposeImageProperty, value); }
-                }
-    }
+		public Story SelectedStory { get; set; }
 
-    public static class GlowViewExtensions
-    {
-         /// <summary>
-         /// Only sets the flag, so the actual release depends on whatever observes
-         /// ShouldDisposeImage. A null item is ignored.
-         /// </summary>
-         public static void DisposeImageIfNotNull (this GlowView item)
-         {
-             if (item != null)
-             {
-                 item.ShouldDisposeImage = true;
-             }
-         }
+		public int DisplayedPage { get; set; }
 
-    }
+		public StoryGroupItem CurrentStoryGroup { get; set; }
+
+		public bool ShouldDisposeImage {
+			get { return (bool)GetValue (ShouldDisposeImageProperty); }
+			set { SetValue (ShouldDisposeImageProperty, value); }
+		}
+	}
+
+    	public class StoryNavCarouselPage
+	{
+        	public StoryNavCarouselPage ()
+		{
+		}
+    	}
 }
