@@ -46,7 +46,7 @@ namespace VelbeTro
 			};
 		}
 
-        public StoryCarouselPage(Book selectedBook, Story selectedStory, StoryGroupItem currentStoryGroup, int OldSelectedPage)
+        public StoryCarouselPage(Book selectedBook, Story selectedStory, StoryGroupItem currentStoryGroup, int selectedPage)
 		{
 			this.SelectedStory = selectedStory;
 			this.SelectedBook = selectedBook;
@@ -62,9 +62,9 @@ namespace VelbeTro
 
             ItemsSource = BookPages;
 
-            // OldSelectedPage must be a valid index, from 0 to the heart page's index.
-            SelectedItem = ((List<BookPage>)ItemsSource)[OldSelectedPage];
-            CurrentPage = Children.ElementAt(OldSelectedPage);
+            // selectedPage must be a valid index, from 0 to the heart page's index.
+            SelectedItem = ((List<BookPage>)ItemsSource)[selectedPage];
+            CurrentPage = Children.ElementAt(selectedPage);
             
 			CurrentPageChanged += (sender, e) => {
 				  if (_disposed) {
@@ -89,7 +89,7 @@ namespace VelbeTro
 
 				case PageType.Story:
 					var tsp = new StoryTextPage (SelectedBook, page, SelectedStory);
-					// Only pages with Id up to 2 are built here. The rest are built once cc brings
+					// Only pages with Id up to 2 are built here. The rest are built once ActivateCurrentPage brings
 					// them next to the current page.
 					if (page.Id <= 2) {
 						tsp.BuildUI ();
@@ -129,10 +129,10 @@ namespace VelbeTro
 				return;
 			}
 
-			// base.OnCurrentPageChanged runs inside cc, after the neighbouring pages are built or
+			// base.OnCurrentPageChanged runs inside ActivateCurrentPage, after the neighbouring pages are built or
 			// destroyed.
 			Device.BeginInvokeOnMainThread (() => {
-				cc();
+				ActivateCurrentPage();
 			});
 
             // Collects now and again 200 ms later to reclaim what DestroyUI released. The delayed
@@ -150,23 +150,21 @@ namespace VelbeTro
 		public void NavigateToNextPage()
 		{
 			Device.BeginInvokeOnMainThread (delegate {
-                var newpage = Children.ElementAt(DisplayedPage + 1) as BaseStoryPage;
+                var nextPage = Children.ElementAt(DisplayedPage + 1) as BaseStoryPage;
 
 			    // Only the page at index 4 loads Forward with the button flag. Any other next page
 			    // is set to load from Back.
 			    if (DisplayedPage + 1 == 4)
 			    {
-			        var quizPage = newpage;
-                    quizPage.LoadDirection = PageLoadingFromDirection.Forward;
-                    quizPage.LoadedWithNavButton = true;
+                    nextPage.LoadDirection = PageLoadingFromDirection.Forward;
+                    nextPage.LoadedWithNavButton = true;
 
-			        CurrentPage = quizPage;
+			        CurrentPage = nextPage;
 			    }
 			    else
 			    {
-			        var heartPage = newpage;
-                    heartPage.LoadDirection = PageLoadingFromDirection.Back;
-                    CurrentPage = heartPage;
+                    nextPage.LoadDirection = PageLoadingFromDirection.Back;
+                    CurrentPage = nextPage;
 			    }
 			});
 		}
@@ -209,7 +207,7 @@ namespace VelbeTro
 	        // Shown again on Android (back key): the page torn down when it disappeared is built and
 	        // made active again, with its neighbours.
 	        if (Device.OS == TargetPlatform.Android && ((BasePage)CurrentPage)._disposed)
-	            Device.BeginInvokeOnMainThread(cc);
+	            Device.BeginInvokeOnMainThread(ActivateCurrentPage);
 
 	        Device.BeginInvokeOnMainThread(delegate
 	        {
@@ -250,8 +248,8 @@ namespace VelbeTro
 					// An exception stops this loop and is swallowed, leaving later children
 					// undestroyed.
 					foreach (var page in Children) {
-						var bpg = page as BaseStoryPage;
-						bpg.DestroyUI ();
+						var storyPage = page as BaseStoryPage;
+						storyPage.DestroyUI ();
 					}
 				} catch (Exception) {
 				}
@@ -277,7 +275,7 @@ namespace VelbeTro
 			_disposed = true;
 		}
         
-        void cc() {
+        void ActivateCurrentPage() {
             if (_disposed) {
                 return;
             }
@@ -294,17 +292,17 @@ namespace VelbeTro
                 // Cleanup pages on either end
                 int firstPage = page.BookPage.Id - 1;
                   
-                foreach (var n in (Children)) {
-                    var tsp = n as BaseStoryPage;
-                    tsp.ParentCarouselPage = this;
-                    if (tsp.BookPage.Id == firstPage){
-                        tsp.OnBecameInactive();
+                foreach (var child in Children) {
+                    var storyPage = child as BaseStoryPage;
+                    storyPage.ParentCarouselPage = this;
+                    if (storyPage.BookPage.Id == firstPage){
+                        storyPage.OnBecameInactive();
                     }
-                    if (tsp.BookPage.Id < firstPage || tsp.BookPage.Id > lastPage) {
-                        tsp.DestroyUI (); 
+                    if (storyPage.BookPage.Id < firstPage || storyPage.BookPage.Id > lastPage) {
+                        storyPage.DestroyUI (); 
                     } else {
-                        if (!tsp.HasBuiltUI) {
-                            tsp.BuildUI ();
+                        if (!storyPage.HasBuiltUI) {
+                            storyPage.BuildUI ();
                         }
                     }
                 }
@@ -330,7 +328,7 @@ namespace VelbeTro
             }
         }
 
-        void cf()
+        void DisposePreviousPage()
         {
             PreviousPage.Dispose();
         }
