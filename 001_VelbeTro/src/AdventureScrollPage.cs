@@ -28,7 +28,7 @@ namespace VelbeTro
 		private Book SelectedBook;
 		private StoryGroupItem CurrentStoryGroup;
 
-		public AdventureScrollPage ( Book book, BookPage page, Story selectedStory, StoryGroupItem StoryGroup)
+		public AdventureScrollPage ( Book book, BookPage page, Story selectedStory, StoryGroupItem storyGroup)
 		{
 			MainLayout = new AbsoluteLayout ();
 			MainLayout.VerticalOptions = LayoutOptions.Fill;
@@ -36,7 +36,7 @@ namespace VelbeTro
 			SelectedBook = book;
 			SelectedStory = selectedStory;
 			AdventurePage = page;
-			CurrentStoryGroup = StoryGroup;
+			CurrentStoryGroup = storyGroup;
 			BuildUI ();
 		}
 
@@ -167,7 +167,7 @@ namespace VelbeTro
 					imageLayout.Children.Add (scrollImage);
 					ScrollImages.Add (scrollImage);
 
-					var labelText = new DILabel {
+					var titleLabel = new DILabel {
 						Text = image.Title,
 						Font = Fonts.StoryText,
 						HorizontalOptions = LayoutOptions.Fill,
@@ -176,8 +176,8 @@ namespace VelbeTro
 						YAlign = TextAlignment.Center
 					};
 
-					imageLayout.Children.Add (labelText);
-					ScrollLabels.Add (labelText);
+					imageLayout.Children.Add (titleLabel);
+					ScrollLabels.Add (titleLabel);
 
 					var frame = new Frame () {
 						Padding = new Thickness (7.5, 30, 7.5, 45),

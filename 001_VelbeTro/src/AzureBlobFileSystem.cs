@@ -66,12 +66,12 @@ namespace VelbeTro
         private CloudBlockBlob GetBlob(string filePath)
         {
             string rootFolder = Utils.GetRootFolder(filePath);
-            string tempFile = filePath.Substring(rootFolder.Length);
-            if (tempFile.Substring(0, 1).Equals("/"))
+            string blobName = filePath.Substring(rootFolder.Length);
+            if (blobName.Substring(0, 1).Equals("/"))
             {
-                tempFile = tempFile.Substring(1, tempFile.Length - 1);
+                blobName = blobName.Substring(1, blobName.Length - 1);
             }
-            return _blobContainers[rootFolder].GetBlockBlobReference(tempFile);
+            return _blobContainers[rootFolder].GetBlockBlobReference(blobName);
         }
 
         public bool FileExists(string filePath)
@@ -84,7 +84,7 @@ namespace VelbeTro
             GetBlob(filePath).DeleteIfExists();
         }
 
-        public byte[] FileReadBytes(string filePath, bool IsEncrypted)
+        public byte[] FileReadBytes(string filePath, bool isEncrypted)
         {
             try
             {
@@ -116,22 +116,22 @@ namespace VelbeTro
                 {
                     // Each request takes at most 10240 bytes, so a 25000-byte blob is fetched as
                     // 10240, 10240 and 4520.
-                    var thisTime = Math.Min(blobRangeSize, blobRemainingLength);
-                    byte[] blobContents = new byte[thisTime];
+                    var rangeLength = Math.Min(blobRangeSize, blobRemainingLength);
+                    byte[] blobContents = new byte[rangeLength];
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        blob.DownloadRangeToStream(ms, currentPosition, thisTime);
+                        blob.DownloadRangeToStream(ms, currentPosition, rangeLength);
                         ms.Position = 0;
                         // A single Read is relied on to return the whole range, which holds for a
                         // MemoryStream.
                         ms.Read(blobContents, 0, blobContents.Length);
-                        for (int i = 0; i < thisTime; i++) // copy the range into the full byte array
+                        for (int i = 0; i < rangeLength; i++) // copy the range into the full byte array
                         {
                             returnBytes[currentPosition + i] = blobContents[i];
                         }
                     }
-                    currentPosition += thisTime;
-                    blobRemainingLength -= thisTime;
+                    currentPosition += rangeLength;
+                    blobRemainingLength -= rangeLength;
                 }
                 while (blobRemainingLength > 0);
                 return returnBytes;
@@ -146,7 +146,7 @@ namespace VelbeTro
             }
         }
 
-        public void FileReadStream(string filePath, Stream target, bool IsEncrypted)
+        public void FileReadStream(string filePath, Stream target, bool isEncrypted)
         {
             try
             {
@@ -163,7 +163,7 @@ namespace VelbeTro
             }
         }
 
-        public void FileWriteBytes(string filePath, byte[] contents, bool IsEncrypted)
+        public void FileWriteBytes(string filePath, byte[] contents, bool isEncrypted)
         {
             CloudBlockBlob blob = GetBlob(filePath);
             using (var stream = new MemoryStream(contents))

@@ -563,7 +563,7 @@ namespace VelbeTro
         {
             // Parts are numbered from 1. With saved progress this becomes the part after the last
             // completed one, e.g. last completed 3 starts at 4.
-            var lastCompletedPart = 1;
+            var nextPart = 1;
 
             var downloadSettings = 
                 UserSettings.SharedInstance.StoryDownloads
@@ -571,7 +571,7 @@ namespace VelbeTro
 
             if (downloadSettings != null)
             {
-                lastCompletedPart = downloadSettings.LastCompletedDownloadPart + 1;
+                nextPart = downloadSettings.LastCompletedDownloadPart + 1;
             }
             else
             {
@@ -609,7 +609,7 @@ namespace VelbeTro
 
                     // Stops once every part is fetched; with DownloadParts of 0 no part is fetched
                     // and the empty path still runs extraction.
-                    if (lastCompletedPart > story.DownloadParts) break;
+                    if (nextPart > story.DownloadParts) break;
 
                     // Made inside the try: without the server its construction fails as "Receiving Failed!".
                     if (fs == null)
@@ -617,7 +617,7 @@ namespace VelbeTro
 
                     // Blob names carry a three-digit part suffix, e.g. part 7 of "X.zip" is
                     // "X.zip.007".
-                    var blobFileName = String.Format("{0}.{1:000}", story.BookLocation, lastCompletedPart);
+                    var blobFileName = String.Format("{0}.{1:000}", story.BookLocation, nextPart);
                     // A missing part ends the loop as if the download were complete, so
                     // DownloadComplete is still set below.
                     if (!fs.FileExists(blobFileName))
@@ -629,12 +629,12 @@ namespace VelbeTro
 
                     // Progress is recorded only after the bytes are appended; if the app stops
                     // between the two, the part is appended again on resume.
-                    downloadSettings.LastCompletedDownloadPart = lastCompletedPart;
+                    downloadSettings.LastCompletedDownloadPart = nextPart;
                     UserSettings.Save();
 
                     // Fraction in 0..1 for the progress bar, e.g. part 3 of 4 gives 0.75, shown as
                     // "75.00%".
-                    var downloadPercent = ((double)lastCompletedPart / story.DownloadParts);
+                    var downloadPercent = ((double)nextPart / story.DownloadParts);
 
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -642,7 +642,7 @@ namespace VelbeTro
                         DownloadProgress.Progress = downloadPercent;
                     });
 
-                    lastCompletedPart++;
+                    nextPart++;
                 }
                 catch (Exception err)
                 {

@@ -616,15 +616,15 @@ namespace VelbeTro
         {
             if (Device.Idiom == TargetIdiom.Phone)
             {
-                StoriesPagePhone stPage = new StoriesPagePhone (storyGroup) { PreviousPage = this };
+                StoriesPagePhone storiesPage = new StoriesPagePhone (storyGroup) { PreviousPage = this };
 
-                Navigation.PushModalAsync (stPage);
+                Navigation.PushModalAsync (storiesPage);
             }
             else
             {
-                StoriesPageTablet stPage = new StoriesPageTablet (storyGroup) { PreviousPage = this };
+                StoriesPageTablet storiesPage = new StoriesPageTablet (storyGroup) { PreviousPage = this };
                 
-                Navigation.PushModalAsync (stPage);
+                Navigation.PushModalAsync (storiesPage);
             
             }
         }

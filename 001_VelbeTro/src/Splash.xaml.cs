@@ -134,11 +134,11 @@ namespace VelbeTro
 						{
 							// The home page keeps a reference to this splash page through
 							// PreviousPage.
-							var controlPanel = new HomePage()
+							var homePage = new HomePage()
 							{
 								PreviousPage = this
 							};
-							Navigation.PushModalAsync(controlPanel);
+							Navigation.PushModalAsync(homePage);
 						});
 				});
 			}
@@ -147,11 +147,11 @@ namespace VelbeTro
 				// On the other platforms the wait happens inside OnAppearing, and the home page is
 				// pushed only after it returns.
 				Utils.Sleep(3000);
-				var controlPanel = new HomePage(true)
+				var homePage = new HomePage(true)
 				{
 					PreviousPage = this
 				};
-				Navigation.PushModalAsync(controlPanel);
+				Navigation.PushModalAsync(homePage);
 			}
 		}
 

@@ -100,12 +100,9 @@ namespace VelbeTro
 				SoundService.Stop();
 					BackgroundSoundService.Stop();
 
-					var m = SoundService.SetMediaAsync(Sounds.HeartSound);
-
-
 					// Playback waits for SetMediaAsync to finish, so the heart sound only starts
 					// once it has been loaded.
-					m.ContinueWith(t => {
+					SoundService.SetMediaAsync(Sounds.HeartSound).ContinueWith(t => {
 
 						SoundService.PlayAsync(Sounds.HeartSound);
 
@@ -296,11 +293,9 @@ namespace VelbeTro
 			base.OnBecameActive ();
 
 			// Matches by story name, and the first match wins.
-			StoryState ss = UserSettings.SharedInstance.StoryStates.FirstOrDefault((StoryState s) => {
-				return s.Name.Equals(SelectedStory.Name);
-			});
+			StoryState state = UserSettings.SharedInstance.StoryStates.FirstOrDefault(s => s.Name.Equals(SelectedStory.Name));
 
-			ss.BeenRead = true;
+			state.BeenRead = true;
 
 			
 

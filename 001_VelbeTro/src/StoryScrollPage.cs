@@ -53,10 +53,10 @@ namespace VelbeTro
 		/// <summary>
 		/// The story group is kept so it can be passed on to AdventureScrollPage.
 		/// </summary>
-		public StoryScrollPage(Book book, BookPage bookPage, Story selectedStory, StoryGroupItem StoryGroup)
+		public StoryScrollPage(Book book, BookPage bookPage, Story selectedStory, StoryGroupItem storyGroup)
 			: base(book, bookPage, selectedStory, false)
 		{
-			this.CurrentStoryGroup = StoryGroup;
+			this.CurrentStoryGroup = storyGroup;
 		}
 
 		protected override void OnAppearing()
@@ -315,9 +315,9 @@ namespace VelbeTro
 				// play this sound as soon as it pushes so the 'cling' at the end of the scroll lines up with the sound 
 				AdventureScrollPage.OpenScrollSoundService.PlayAsync(VelbeTro.Globals.Sounds.OpenScrollSound);
 
-				var prevPage = new AdventureScrollPage(this.SelectedBook, this.BookPage, this.SelectedStory, this.CurrentStoryGroup);
-				prevPage.PreviousPage = this;
-				this.Navigation.PushModalAsync(prevPage);
+				var adventureScroll = new AdventureScrollPage(this.SelectedBook, this.BookPage, this.SelectedStory, this.CurrentStoryGroup);
+				adventureScroll.PreviousPage = this;
+				this.Navigation.PushModalAsync(adventureScroll);
 			};
 		}
 

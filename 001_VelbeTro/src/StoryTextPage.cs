@@ -151,9 +151,9 @@ namespace VelbeTro
 				AbsoluteLayout.SetLayoutBounds (ArkImage, new Rectangle (0.99, 0.03, 0.18, 0.16));
 				MainLayout.Children.Add (ArkImage);
 
-				Font fontForPageNumberSize = Font.OfSize (Fonts.PrimaryFontName, 30);
+				Font arkTextFont = Font.OfSize (Fonts.PrimaryFontName, 30);
 				if (Device.Idiom == TargetIdiom.Phone) {
-					fontForPageNumberSize = Device.OnPlatform (Font.OfSize (Fonts.PrimaryFontName, 14), Font.SystemFontOfSize (13), Font.SystemFontOfSize (13));
+					arkTextFont = Device.OnPlatform (Font.OfSize (Fonts.PrimaryFontName, 14), Font.SystemFontOfSize (13), Font.SystemFontOfSize (13));
 				}
 
 				// The full-page overlay starts hidden and input-transparent; both flags are always
@@ -202,7 +202,7 @@ namespace VelbeTro
 						VerticalOptions = LayoutOptions.Fill, 
 						HorizontalOptions = LayoutOptions.Fill, 
 						LineBreakMode = LineBreakMode.WordWrap, 
-						Font = fontForPageNumberSize,
+						Font = arkTextFont,
 						TextColor = Color.Black,
 						Text = ark.Message,
 						XAlign = TextAlignment.Start,
