@@ -232,9 +232,8 @@ namespace VelbeTro
 			#endregion
 
 			#region Close Button
-			var closeImageUri = "closeButton.png";
 			CloseButton = new SolvaNexImage {
-				Source = ImageSource.FromFile (closeImageUri),
+				Source = ImageSource.FromFile ("closeButton.png"),
 				Aspect = Aspect.AspectFit,
 				Scale = 1.15
 			};

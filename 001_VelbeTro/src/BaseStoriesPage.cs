@@ -157,7 +157,7 @@ namespace VelbeTro
             BuildDownloadOverlay();
             // The overlay is added after BuildUI so it sits above the page content; it starts
             // fully transparent.
-            Content = (View)_mainLayout;
+            Content = _mainLayout;
             WireupEvents();
         }
 
@@ -669,7 +669,7 @@ namespace VelbeTro
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                DownloadProgressLabel.Text = String.Format("Extracting...");
+                DownloadProgressLabel.Text = "Extracting...";
             });
 
             try
@@ -695,7 +695,7 @@ namespace VelbeTro
             UserSettings.Save();
 
             Device.BeginInvokeOnMainThread(() =>
-                            DownloadProgressLabel.Text = String.Format("Done!"));
+                            DownloadProgressLabel.Text = "Done!");
         }
     }
 }

@@ -18,10 +18,10 @@ namespace VelbeTro
 		{
 			InitializeComponent ();
 			// The font built here is never stored, so it has no effect on the page.
-			Xamarin.Forms.Font.OfSize ("Times New Roman", 33);
+			Font.OfSize ("Times New Roman", 33);
 
-			if (Xamarin.Forms.Device.Idiom == TargetIdiom.Phone) {
-				Xamarin.Forms.Device.OnPlatform<Xamarin.Forms.Font> (
+			if (Device.Idiom == TargetIdiom.Phone) {
+				Device.OnPlatform (
 					Font.OfSize ("Times New Roman", 15),
 					Font.OfSize("Times New Roman", 12),
 					Font.OfSize("Times New Roman", 12)

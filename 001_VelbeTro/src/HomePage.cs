@@ -17,7 +17,7 @@ namespace VelbeTro
     /// </summary>
     public class HomePage : BasePage
     {
-        protected Xamarin.Forms.AbsoluteLayout MainLayout { get; set; }
+        protected AbsoluteLayout MainLayout { get; set; }
         protected SolvaNexImage CreditsButton;
         private SolvaNexImage BabelEnterImage;
         private SolvaNexImage BackgroundImage;

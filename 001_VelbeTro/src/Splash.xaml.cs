@@ -130,7 +130,7 @@ namespace VelbeTro
 				{
 					// The continuation runs on a pool thread, so the page is built and pushed back
 					// on the main thread.
-					Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+					Device.BeginInvokeOnMainThread(() =>
 						{
 							// The home page keeps a reference to this splash page through
 							// PreviousPage.

@@ -52,12 +52,11 @@ namespace VelbeTro
 			if (!SelectedStory.IsEmbedded)
 			{
 				img = FileSystem.GetRealPath (Path.Combine (FileSystem.StoriesPath, SelectedStory.Name, SelectedBook.CoverImage));
-				var imgSource = ImageSource.FromFile(img);
 				PageImage = new SolvaNexImage
 				{
 					VerticalOptions = LayoutOptions.Fill,
 					HorizontalOptions = LayoutOptions.Fill,
-					Source = imgSource,
+					Source = ImageSource.FromFile(img),
 					Aspect = Aspect.Fill
 				};
 			}

@@ -177,10 +177,10 @@ namespace VelbeTro
 
 			// Tablets use 20-point Kristen ITC. Phones use 11-point text: Kristen ITC on iOS and
 			// Times New Roman on the other platforms.
-			var speechBubbleFont = Font.OfSize("Kristen ITC", 20);
+			var speechBubbleFont = Font.OfSize(Fonts.SecondaryFontName, 20);
 			if (Device.Idiom == TargetIdiom.Phone)
 			{
-				speechBubbleFont = Device.OnPlatform(Font.OfSize("Kristen ITC", 11),
+				speechBubbleFont = Device.OnPlatform(Font.OfSize(Fonts.SecondaryFontName, 11),
 														Font.OfSize("Times New Roman", 11),
 														Font.OfSize("Times New Roman", 11));
 			}

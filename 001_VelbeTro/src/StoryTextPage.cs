@@ -407,7 +407,7 @@ namespace VelbeTro
 					CurrentTime = BookPage.AudioBegins;
 					// The narration name carries no extension: iOS gets ".caf", Android ".m4a",
 					// and any other platform "NA".
-					string fileExtension = Device.OnPlatform<string>(".caf", ".m4a", "NA");
+					string fileExtension = Device.OnPlatform(".caf", ".m4a", "NA");
 					string fullPath = BookPage.AudioFileName;
 					if (!SelectedStory.IsEmbedded) {
 						fullPath = BasePage.FileSystem.GetRealPath (Path.Combine (BasePage.FileSystem.StoriesPath, SelectedStory.Name, BookPage.AudioFileName));
@@ -418,7 +418,7 @@ namespace VelbeTro
 					{
 						string filePath = BookPage.AudioFileName;
 						if (!SelectedStory.IsEmbedded) {
-							filePath = (BasePage.FileSystem.GetRealPath (Path.Combine (BasePage.FileSystem.StoriesPath, SelectedStory.Name, BookPage.AudioFileName)));
+							filePath = BasePage.FileSystem.GetRealPath (Path.Combine (BasePage.FileSystem.StoriesPath, SelectedStory.Name, BookPage.AudioFileName));
 						}
 						await StorySoundService.SetMediaAsync(filePath + fileExtension);
 						CurrentAudioFile = filePath;

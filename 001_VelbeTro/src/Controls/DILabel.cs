@@ -1,5 +1,4 @@
 using System;
-using System.Linq.Expressions;
 using Xamarin.Forms;
 
 namespace VelbeTro.Controls
@@ -10,8 +9,8 @@ namespace VelbeTro.Controls
 		/// Both flags default to false and bind one way, so a binding source can set them but a
 		/// change on the label never flows back.
 		/// </summary>
-		public static readonly BindableProperty ShouldDisposeProperty = BindableProperty.Create<DILabel, bool>((Expression<Func<DILabel, bool>>)(p => p.ShouldDispose), false, BindingMode.OneWay, null, null, null, null, null);
-		public static readonly BindableProperty IsStoryPageLabelProperty = BindableProperty.Create<DILabel, bool>((Expression<Func<DILabel, bool>>)(p => p.IsStoryPageLabel), false, BindingMode.OneWay, null, null, null, null, null);
+		public static readonly BindableProperty ShouldDisposeProperty = BindableProperty.Create<DILabel, bool>(p => p.ShouldDispose, false, BindingMode.OneWay);
+		public static readonly BindableProperty IsStoryPageLabelProperty = BindableProperty.Create<DILabel, bool>(p => p.IsStoryPageLabel, false, BindingMode.OneWay);
 
 		/// <summary>
 		/// Set from outside; the label itself never invokes either action.
@@ -24,11 +23,11 @@ namespace VelbeTro.Controls
 		{
 			get
 			{
-				return (bool)base.GetValue(DILabel.ShouldDisposeProperty);
+				return (bool)GetValue(ShouldDisposeProperty);
 			}
 			set
 			{
-				base.SetValue(DILabel.ShouldDisposeProperty, value);
+				SetValue(ShouldDisposeProperty, value);
 			}
 		}
 
@@ -36,11 +35,11 @@ namespace VelbeTro.Controls
 		{
 			get
 			{
-				return (bool)base.GetValue(DILabel.IsStoryPageLabelProperty);
+				return (bool)GetValue(IsStoryPageLabelProperty);
 			}
 			set
 			{
-				base.SetValue(DILabel.IsStoryPageLabelProperty, value);
+				SetValue(IsStoryPageLabelProperty, value);
 			}
 		}
 	}
