@@ -51,7 +51,7 @@ namespace VelbeTro.DroidNative {
 				var parent = (LinearLayout)GetChildAt(i);
 				if(parent.GetChildAt(0) is SolvaNexNativeImage)
 				{
-					SolvaNexNativeImageExtensions.RecycleImageIfNotNull(((SolvaNexNativeImage)parent.GetChildAt(0)));
+					((SolvaNexNativeImage)parent.GetChildAt(0)).RecycleImageIfNotNull();
 				}
 			}
 			this.RemoveAllViews();
@@ -84,9 +84,9 @@ namespace VelbeTro.DroidNative {
 
                 var imageView = new SolvaNexNativeImage(Context);
 			imageView.SetScaleType(ImageView.ScaleType.FitXy);
-                var params0 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, 
+                var imageParams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, 
                     LinearLayout.LayoutParams.MatchParent, 1);
-			imageView.LayoutParameters = params0;
+			imageView.LayoutParameters = imageParams;
 			var img = Pages[position];
 			var file = img.File;
 			// Downloaded stories load from the stories folder under the story's name; embedded
@@ -137,7 +137,6 @@ namespace VelbeTro.DroidNative {
 			var textView = new TextView(Context);
 			textView.SetBackgroundColor(Android.Graphics.Color.White);
 			textView.SetTextColor(Android.Graphics.Color.Black);
-			var params1 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
 			textView.Gravity = GravityFlags.Center;
 			textView.Text = img.Title;
             textView.SetTextSize(Android.Util.ComplexUnitType.Sp, 17);
@@ -176,9 +175,9 @@ namespace VelbeTro.DroidNative {
 			var linear = (LinearLayout)@object;
 			if(linear.GetChildAt(0) is SolvaNexNativeImage)
 			{
-				SolvaNexNativeImageExtensions.RecycleImageIfNotNull(((SolvaNexNativeImage)linear.GetChildAt(0)));
+				((SolvaNexNativeImage)linear.GetChildAt(0)).RecycleImageIfNotNull();
 			}
-			((ViewPager)container).RemoveView((View)@object);
+			container.RemoveView((View)@object);
 		}
 
 		private class GlobalLayoutListener : Java.Lang.Object, ViewTreeObserver.IOnGlobalLayoutListener

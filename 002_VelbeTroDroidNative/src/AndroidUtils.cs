@@ -69,8 +69,8 @@ namespace VelbeTro.DroidNative
                     {
                         // Expansion images are read through a content provider from the archive;
                         // otherwise image is used as a file path.
-                        var configUri = Android.Net.Uri.Parse(string.Format("content://VelbeTro.DroidNative.ZipFileContentProvider/StoryImage/{0}", image));
-                        using (var stream = context.ContentResolver.OpenInputStream(configUri))
+                        var imageUri = Android.Net.Uri.Parse(string.Format("content://VelbeTro.DroidNative.ZipFileContentProvider/StoryImage/{0}", image));
+                        using (var stream = context.ContentResolver.OpenInputStream(imageUri))
                             bitmap = BitmapFactory.DecodeStream(stream, null, options);
                     }
                     else

@@ -78,7 +78,7 @@ namespace VelbeTro.DroidNative
 			DownloadProgressLabel = new DINativeLabel(this) { Text = "Downloading..." };
 			DownloadProgressLabel.Gravity = GravityFlags.Center;
 			DownloadProgressLabel.SetTextColor(Color.White);
-			DownloadOverlay.AddView(DownloadProgressLabel, -1, -1);
+			DownloadOverlay.AddView(DownloadProgressLabel, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 		}
 
 		protected virtual void WireupEvents()
@@ -291,12 +291,12 @@ namespace VelbeTro.DroidNative
 		/// </summary>
 		void DownloadStory(Story story)
 		{
-			var lastCompletedPart = 1;
+			var nextPart = 1;
 
 			var downloadSettings = UserSettings.SharedInstance.StoryDownloads.FirstOrDefault(s => s.Name.Equals(story.Name));
 			if (downloadSettings != null)
 			{
-				lastCompletedPart = downloadSettings.LastCompletedDownloadPart + 1;
+				nextPart = downloadSettings.LastCompletedDownloadPart + 1;
 			}
 			else
 			{
@@ -318,18 +318,18 @@ namespace VelbeTro.DroidNative
 			{
 				var fs = new AzureBlobFileSystem(Azure.StorageAccountName, Azure.StorageAccessKey);
 				// A missing part ends the loop as if the download were complete.
-				for (; lastCompletedPart <= story.AndroidDownloadParts; lastCompletedPart++)
+				for (; nextPart <= story.AndroidDownloadParts; nextPart++)
 				{
 					// Blob names carry a three-digit part suffix, e.g. part 7 of "X.zip" is "X.zip.007".
-					var blobFileName = String.Format("{0}.{1:000}", story.AndroidBookLocation, lastCompletedPart);
+					var blobFileName = String.Format("{0}.{1:000}", story.AndroidBookLocation, nextPart);
 					if (!fs.FileExists(blobFileName))
 						break;
 
 					FileSystem.AppendFileBytes(downloadedStoryZipPath, fs.FileReadBytes(blobFileName, false), false);
-					downloadSettings.LastCompletedDownloadPart = lastCompletedPart;
+					downloadSettings.LastCompletedDownloadPart = nextPart;
 					UserSettings.Save();
 
-					var downloadPercent = (double)lastCompletedPart / story.AndroidDownloadParts;
+					var downloadPercent = (double)nextPart / story.AndroidDownloadParts;
 					ShowProgress("Downloading... " + (downloadPercent * 100).ToString("0.00") + "%");
 				}
 			}

@@ -170,10 +170,10 @@ namespace VelbeTro.DroidNative
 		/// </summary>
 		public void AddChildren (View view, float left, float top, float width, float height)
 		{
-			int w = (int)(this.ScreenWidth * (width/1f));
-			int h = (int)(ScreenHeight * (height/1f));
-			int l = (int)(ScreenWidth * (left/1f));
-			int t = (int)(ScreenHeight * (top/1f));
+			int w = (int)(this.ScreenWidth * width);
+			int h = (int)(ScreenHeight * height);
+			int l = (int)(ScreenWidth * left);
+			int t = (int)(ScreenHeight * top);
 			var lp = new FrameLayout.LayoutParams (w, h);
 			lp.LeftMargin = l;
 			lp.TopMargin = t;

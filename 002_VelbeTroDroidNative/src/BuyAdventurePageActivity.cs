@@ -184,16 +184,16 @@ namespace VelbeTro.DroidNative
             StoriesLayout.ColumnCount = 6;
             StoriesLayout.RowCount = 3;
 
-            GridLayout.Spec col1 = GridLayout.InvokeSpec(0);
-            GridLayout.Spec col2 = GridLayout.InvokeSpec(1);
-            GridLayout.Spec col3 = GridLayout.InvokeSpec(2);
-            // InvokeSpec(start, size): row1 covers cells 0–1, row2 is cell 2, row3 covers cells
-            // 3–4, and endColumn is cell 5. GridLayout.LayoutParams takes the row spec first and
-            // the column spec second.
-            GridLayout.Spec row1 = GridLayout.InvokeSpec(0, 2);
-            GridLayout.Spec row2 = GridLayout.InvokeSpec(2);
-            GridLayout.Spec row3 = GridLayout.InvokeSpec(3, 2);
-            GridLayout.Spec endColumn = GridLayout.InvokeSpec(5);
+            GridLayout.Spec row1 = GridLayout.InvokeSpec(0);
+            GridLayout.Spec row2 = GridLayout.InvokeSpec(1);
+            GridLayout.Spec row3 = GridLayout.InvokeSpec(2);
+            // InvokeSpec(start, size): the first label covers columns 0–1 and its checkbox column 2,
+            // the second label columns 3–4 and its checkbox column 5. GridLayout.LayoutParams takes
+            // the row spec first and the column spec second.
+            GridLayout.Spec firstLabelColumns = GridLayout.InvokeSpec(0, 2);
+            GridLayout.Spec firstCheckboxColumn = GridLayout.InvokeSpec(2);
+            GridLayout.Spec secondLabelColumns = GridLayout.InvokeSpec(3, 2);
+            GridLayout.Spec secondCheckboxColumn = GridLayout.InvokeSpec(5);
 
             // Removes literal backslash-n sequences from the display text so the name fits on one
             // line in the grid.
@@ -202,12 +202,12 @@ namespace VelbeTro.DroidNative
             Story1Label.SetTextSize(ComplexUnitType.Sp, 30);
             if (this.IsPhone())
                 Story1Label.SetTextSize(ComplexUnitType.Sp, 14);
-            GridLayout.LayoutParams story1LabelParams = new GridLayout.LayoutParams(col1, row1);
+            GridLayout.LayoutParams story1LabelParams = new GridLayout.LayoutParams(row1, firstLabelColumns);
             StoriesLayout.AddView(Story1Label, story1LabelParams);
             Story1Checkbox = new SolvaNexNativeImage(this);
             // This checkbox is always shown as selected and gets no tap handler.
             Story1Checkbox.SetImageResource(Resource.Drawable.android_story_checkbox_selected);
-            GridLayout.LayoutParams story1CheckboxParams = new GridLayout.LayoutParams(col1, row2);
+            GridLayout.LayoutParams story1CheckboxParams = new GridLayout.LayoutParams(row1, firstCheckboxColumn);
             StoriesLayout.AddView(Story1Checkbox, story1CheckboxParams);
 
             Story2Label = new DINativeLabel(this) { Text = facingTheGiantStory.DisplayText.Replace("\\n", "") };
@@ -215,7 +215,7 @@ namespace VelbeTro.DroidNative
             Story2Label.SetTextSize(ComplexUnitType.Sp, 30);
             if (this.IsPhone())
                 Story2Label.SetTextSize(ComplexUnitType.Sp, 14);
-            GridLayout.LayoutParams story2LabelParams = new GridLayout.LayoutParams(col1, row3);
+            GridLayout.LayoutParams story2LabelParams = new GridLayout.LayoutParams(row1, secondLabelColumns);
             StoriesLayout.AddView(Story2Label, story2LabelParams);
             Story2Checkbox = new SolvaNexNativeImage(this);
             // Owned stories start out checked. Their tap handlers return early, so they can never
@@ -224,7 +224,7 @@ namespace VelbeTro.DroidNative
                 Story2Checkbox.SetImageResource(Resource.Drawable.android_story_checkbox_selected);
             else
                 Story2Checkbox.SetImageResource(Resource.Drawable.android_story_checkbox_normal);
-            GridLayout.LayoutParams story2CheckboxParams = new GridLayout.LayoutParams(col1, endColumn);
+            GridLayout.LayoutParams story2CheckboxParams = new GridLayout.LayoutParams(row1, secondCheckboxColumn);
             StoriesLayout.AddView(Story2Checkbox, story2CheckboxParams);
 
             Story3Label = new DINativeLabel(this) { Text = theGreatFloodStory.DisplayText.Replace("\\n", "") };
@@ -232,14 +232,14 @@ namespace VelbeTro.DroidNative
             Story3Label.SetTextSize(ComplexUnitType.Sp, 30);
             if (this.IsPhone())
                 Story3Label.SetTextSize(ComplexUnitType.Sp, 14);
-            GridLayout.LayoutParams story3LabelParams = new GridLayout.LayoutParams(col2, row1);
+            GridLayout.LayoutParams story3LabelParams = new GridLayout.LayoutParams(row2, firstLabelColumns);
             StoriesLayout.AddView(Story3Label, story3LabelParams);
             Story3Checkbox = new SolvaNexNativeImage(this);
             if (Utils.HasPurchasedStory(theGreatFloodStory))
                 Story3Checkbox.SetImageResource(Resource.Drawable.android_story_checkbox_selected);
             else
                 Story3Checkbox.SetImageResource(Resource.Drawable.android_story_checkbox_normal);
-            GridLayout.LayoutParams story3CheckboxParams = new GridLayout.LayoutParams(col2, row2);
+            GridLayout.LayoutParams story3CheckboxParams = new GridLayout.LayoutParams(row2, firstCheckboxColumn);
             StoriesLayout.AddView(Story3Checkbox, story3CheckboxParams);
 
             Story4Label = new DINativeLabel(this) { Text = escapeFromEgyptStory.DisplayText.Replace("\\n", "") };
@@ -247,14 +247,14 @@ namespace VelbeTro.DroidNative
             Story4Label.SetTextSize(ComplexUnitType.Sp, 30);
             if (this.IsPhone())
                 Story4Label.SetTextSize(ComplexUnitType.Sp, 14);
-            GridLayout.LayoutParams story4LabelParams = new GridLayout.LayoutParams(col2, row3);
+            GridLayout.LayoutParams story4LabelParams = new GridLayout.LayoutParams(row2, secondLabelColumns);
             StoriesLayout.AddView(Story4Label, story4LabelParams);
             Story4Checkbox = new SolvaNexNativeImage(this);
             if (Utils.HasPurchasedStory(escapeFromEgyptStory))
                 Story4Checkbox.SetImageResource(Resource.Drawable.android_story_checkbox_selected);
             else
                 Story4Checkbox.SetImageResource(Resource.Drawable.android_story_checkbox_normal);
-            GridLayout.LayoutParams story4CheckboxParams = new GridLayout.LayoutParams(col2, endColumn);
+            GridLayout.LayoutParams story4CheckboxParams = new GridLayout.LayoutParams(row2, secondCheckboxColumn);
             StoriesLayout.AddView(Story4Checkbox, story4CheckboxParams);
 
             Story5Label = new DINativeLabel(this) { Text = birthOfTheKingStory.DisplayText.Replace("\\n", "") };
@@ -262,34 +262,34 @@ namespace VelbeTro.DroidNative
             Story5Label.SetTextColor(Color.White);
             if (this.IsPhone())
                 Story5Label.SetTextSize(ComplexUnitType.Sp, 14);
-            GridLayout.LayoutParams story5LabelParams = new GridLayout.LayoutParams(col3, row1);
+            GridLayout.LayoutParams story5LabelParams = new GridLayout.LayoutParams(row3, firstLabelColumns);
             StoriesLayout.AddView(Story5Label, story5LabelParams);
             Story5Checkbox = new SolvaNexNativeImage(this);
             if (Utils.HasPurchasedStory(birthOfTheKingStory))
                 Story5Checkbox.SetImageResource(Resource.Drawable.android_story_checkbox_selected);
             else
                 Story5Checkbox.SetImageResource(Resource.Drawable.android_story_checkbox_normal);
-            GridLayout.LayoutParams story5CheckboxParams = new GridLayout.LayoutParams(col3, row2);
+            GridLayout.LayoutParams story5CheckboxParams = new GridLayout.LayoutParams(row3, firstCheckboxColumn);
             StoriesLayout.AddView(Story5Checkbox, story5CheckboxParams);
 
             // The sixth adventure shows its real name and a checked box only after enough oil lamp
             // points are collected. Until then it shows the generic "Mystery Adventure" text. It
             // has no tap handler, so it is never added to SelectedStories.
             var mysteryAdventureRequirementsMet = UserSettings.SharedInstance.OilLampPoints >= Common.MysteryAdventurePointsRequired;
-            var number = mysteryAdventureRequirementsMet ? shipwreckedStory.DisplayText.Replace("\\n", "") : "Mystery Adventure";
-            Story6Label = new DINativeLabel(this) { Text = number};
+            var story6Text = mysteryAdventureRequirementsMet ? shipwreckedStory.DisplayText.Replace("\\n", "") : "Mystery Adventure";
+            Story6Label = new DINativeLabel(this) { Text = story6Text};
             Story6Label.SetTextSize(ComplexUnitType.Sp, 30);
             Story6Label.SetTextColor(Color.White);
             if (this.IsPhone())
                 Story6Label.SetTextSize(ComplexUnitType.Sp, 14);
-            GridLayout.LayoutParams story6LabelParams = new GridLayout.LayoutParams(col3, row3);
+            GridLayout.LayoutParams story6LabelParams = new GridLayout.LayoutParams(row3, secondLabelColumns);
             StoriesLayout.AddView(Story6Label, story6LabelParams);
             Story6Checkbox = new SolvaNexNativeImage(this);
             if (!mysteryAdventureRequirementsMet)
                 Story6Checkbox.SetImageResource(Resource.Drawable.android_story_checkbox_normal);
             else
                 Story6Checkbox.SetImageResource(Resource.Drawable.android_story_checkbox_selected);
-            GridLayout.LayoutParams story6CheckboxParams = new GridLayout.LayoutParams(col3, endColumn);
+            GridLayout.LayoutParams story6CheckboxParams = new GridLayout.LayoutParams(row3, secondCheckboxColumn);
             StoriesLayout.AddView(Story6Checkbox, story6CheckboxParams);
 
 

@@ -46,7 +46,7 @@ namespace VelbeTro.DroidNative
 			SpeechBubbleImage = new SolvaNexNativeImage(this);
 			SpeechBubbleImage.SetImageResource(Resource.Drawable.speech_cartoon_12);
 			SpeechBubbleImage.SetScaleType(ImageView.ScaleType.FitXy);
-			SpeechBubbleLayout.AddView(SpeechBubbleImage, -1, -1);
+			SpeechBubbleLayout.AddView(SpeechBubbleImage, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
 			SpeechBubbleLabel = new DINativeLabel(this) { Text = "Choose Your \nAdventure!" };
 			SpeechBubbleLabel.SetSingleLine(false);
@@ -54,7 +54,7 @@ namespace VelbeTro.DroidNative
 			SpeechBubbleLabel.SetTextColor(Color.Black);
 			SpeechBubbleLabel.SetTypeface(NativeUtils.GetTypeface(this, "KristenITC.ttf"), TypefaceStyle.Normal);
 			SpeechBubbleLabel.SetTextSize(ComplexUnitType.Sp, this.IsPhone() ? 10 : 20);
-			SpeechBubbleLayout.AddView(SpeechBubbleLabel, -1, -1);
+			SpeechBubbleLayout.AddView(SpeechBubbleLabel, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
 			AdventureTentButton = new SolvaNexNativeImage(this);
 			AdventureTentButton.SetImageResource(Resource.Drawable.ic_advTent_Button);

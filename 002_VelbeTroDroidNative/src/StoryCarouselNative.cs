@@ -73,24 +73,24 @@ namespace VelbeTro.DroidNative
 				// = 0.55 + 0.125.
 				if (positionOffset >= 0f && positionOffset <= 1f)
 				{
-					MyImageView a = (MyImageView)viewPager.FindViewWithTag(position);
-					MyImageView b = (MyImageView)viewPager.FindViewWithTag(position + 1);
+					MyImageView current = (MyImageView)viewPager.FindViewWithTag(position);
+					MyImageView next = (MyImageView)viewPager.FindViewWithTag(position + 1);
 
-					if (a != null)
+					if (current != null)
 					{
-						a.SetScaleBoth (BIG_SCALE - DIFF_SCALE * positionOffset);
+						current.SetScaleBoth (BIG_SCALE - DIFF_SCALE * positionOffset);
 					}
 
-					if (b != null)
+					if (next != null)
 					{
-						b.SetScaleBoth (SMALL_SCALE + DIFF_SCALE * positionOffset);
+						next.SetScaleBoth (SMALL_SCALE + DIFF_SCALE * positionOffset);
 					}
 
-					if (a != null)
+					if (current != null)
 					{
 						// The outgoing page is drawn on top so it is not covered by the incoming
 						// one where they overlap.
-						a.BringToFront ();
+						current.BringToFront ();
 					}
 				}		
 			}
@@ -124,7 +124,7 @@ namespace VelbeTro.DroidNative
 				{
 					// A negative margin of five-eighths of the width pulls neighbours into view;
 					// at a width of 800 the margin is -500.
-					this.PageMargin = -1 * (int)(5 * (int)this.Width / 8);
+					this.PageMargin = -1 * (5 * this.Width / 8);
 					this.ViewTreeObserver.RemoveGlobalOnLayoutListener(gll);
 				});
 
@@ -223,8 +223,8 @@ namespace VelbeTro.DroidNative
 					imageName = buyButton.ImageName;
 				}
 
-				int per1Index = imageName.IndexOf('.');
-				string imageIdName = per1Index != -1 ? imageName.Substring(0, per1Index) : imageName;
+				int dotIndex = imageName.IndexOf('.');
+				string imageIdName = dotIndex != -1 ? imageName.Substring(0, dotIndex) : imageName;
 
 				imageIdName = imageIdName.ToLower();
 
@@ -292,7 +292,7 @@ namespace VelbeTro.DroidNative
 			public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object)
 			{
 
-				((ViewGroup)container).RemoveView((View)@object);
+				container.RemoveView((View)@object);
 			}
 		}
 		#endregion

@@ -255,7 +255,7 @@ namespace VelbeTro.DroidNative
                 // reused.
                 storyPage.RecycleView();
 
-                ((ViewGroup)container).RemoveView((View)@object);
+                container.RemoveView((View)@object);
             }
 
 

@@ -87,9 +87,9 @@ namespace VelbeTro.DroidNative
 
             // The extension is dropped to get a resource name, so "Ruby.png" looks up the drawable
             // "ruby"; with no dot the whole name is used.
-            int perIndex = imageName.IndexOf('.');
+            int dotIndex = imageName.IndexOf('.');
             string imageIdName = "";
-            if (perIndex != -1)
+            if (dotIndex != -1)
             {
                 imageIdName = imageName.Substring(0, imageName.IndexOf('.'));
             }
@@ -155,7 +155,7 @@ namespace VelbeTro.DroidNative
             SpeechBubbleImage = new SolvaNexNativeImage(this);
             SpeechBubbleImage.SetImageResource(Resource.Drawable.speech_cartoon_12);
             SpeechBubbleImage.SetScaleType(ImageView.ScaleType.FitXy);
-            SpeechBubbleLayout.AddView(SpeechBubbleImage, -1, -1);
+            SpeechBubbleLayout.AddView(SpeechBubbleImage, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
             SpeechBubbleLabel = new DINativeLabel(this);
             SpeechBubbleLabel.Text = "May Your Faith Be \nStrong on This \nJourney";
@@ -172,7 +172,7 @@ namespace VelbeTro.DroidNative
             {
                 SpeechBubbleLabel.SetTextSize(Android.Util.ComplexUnitType.Sp, 18);
             }
-            SpeechBubbleLayout.AddView(SpeechBubbleLabel, -1, -1);
+            SpeechBubbleLayout.AddView(SpeechBubbleLabel, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
             // Declared before it is assigned so the lambda can refer to itself and unregister
             // after the first layout.

@@ -77,7 +77,7 @@ namespace VelbeTro.DroidNative
 			SpeechBubbleImage = new SolvaNexNativeImage (this.mContext);
 			SpeechBubbleImage.SetImageResource (Resource.Drawable.ic_speech_bubble);
             SpeechBubbleImage.SetScaleType(ImageView.ScaleType.FitXy);
-			SpeechBubbleLayout.AddView (SpeechBubbleImage, -1, -1);
+			SpeechBubbleLayout.AddView (SpeechBubbleImage, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
 			SpeechBubbleLabel = new DINativeLabel (this.mContext) { Text = "Let's open the\n scroll!"};
 			SpeechBubbleLabel.SetSingleLine (false);
@@ -92,7 +92,7 @@ namespace VelbeTro.DroidNative
 			{
 				SpeechBubbleLabel.SetTextSize(ComplexUnitType.Sp, 20);
 			}
-			SpeechBubbleLayout.AddView (SpeechBubbleLabel, -1, -1);
+			SpeechBubbleLayout.AddView (SpeechBubbleLabel, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 			GlobalLayoutListener gll = null;
 			// The bubble's size is known only after layout, so the label is fitted in the first
 			// layout pass: 90% by 76% of the bubble, shifted 4.2% and 5.6%. The listener removes
@@ -103,7 +103,7 @@ namespace VelbeTro.DroidNative
 						(int)(0.76 * this.SpeechBubbleLayout.Height));
 					lp.LeftMargin = (int)(0.042 * this.SpeechBubbleLayout.Width);
 					lp.TopMargin = (int)(0.056 * this.SpeechBubbleLayout.Height);
-					this.SpeechBubbleLayout.ViewTreeObserver.RemoveGlobalOnLayoutListener((Android.Views.ViewTreeObserver.IOnGlobalLayoutListener)gll);
+					this.SpeechBubbleLayout.ViewTreeObserver.RemoveGlobalOnLayoutListener(gll);
 					this.SpeechBubbleLabel.LayoutParameters = lp;
 				});
 			this.SpeechBubbleLayout.ViewTreeObserver.AddOnGlobalLayoutListener (gll);
