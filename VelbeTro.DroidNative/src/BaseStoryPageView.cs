@@ -78,7 +78,6 @@ namespace VelbeTro.DroidNative
 		public virtual void BuildUI ()
 		{
 			HasBuiltUI = true;
-			var page = this.SelectedBookPage;
 
             // With custom navigation none of the shared buttons are created, so those fields stay
             // null.
@@ -182,7 +181,6 @@ namespace VelbeTro.DroidNative
 
 		public virtual void OnBecameActive()
 		{
-			var page = this.SelectedBookPage;
 		}
 
 		/// <summary>
