@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using VelbeTro;
 using VelbeTro.Controls;
 using Xamarin.Forms;
@@ -66,24 +67,35 @@ namespace FormsHost
 			var start = printed.GetStringBuilder().Length;
 			var words = line.Trim().Split(new[] { ' ' }, 2);
 			var arg = words.Length > 1 ? words[1].Trim() : "";
+			var busy = BusyThreads();
 			switch (words[0])
 			{
 				case "": break;
 				case "screen": log.Write(Screen()); break;
-				case "tap": Tap(arg); Settle(); break;
-				case "swipe": Swipe(arg == "left" ? 1 : -1); Settle(); break;
+				case "tap": Tap(arg); Settle(busy); break;
+				case "swipe": Swipe(arg == "left" ? 1 : -1); Settle(busy); break;
 				case "wait": Platform.Pump(TimeSpan.FromSeconds(double.Parse(arg, System.Globalization.CultureInfo.InvariantCulture))); break;
-				case "answer": Answer(arg); Settle(); break;
+				case "answer": Answer(arg); Settle(busy); break;
 				case "quit": HasQuit = true; break;
 				default: log.WriteLine("unknown command: " + line); break;
 			}
 			return printed.ToString().Substring(start);
 		}
 
-		/// <summary>Lets the work a touch queued run, as the phone does right after a touch.</summary>
-		void Settle()
+		/// <summary>Lets the work a touch queued run, as the phone does right after a touch: 100 ms, and on
+		/// while the thread pool has work queued or more threads at work than before the touch (at most 2s).</summary>
+		void Settle(int busy)
 		{
 			Platform.Pump(TimeSpan.FromMilliseconds(100));
+			for (var end = DateTime.UtcNow.AddSeconds(2); (ThreadPool.PendingWorkItemCount > 0 || BusyThreads() > busy) && DateTime.UtcNow < end; )
+				Platform.Pump(TimeSpan.FromMilliseconds(25));
+		}
+
+		static int BusyThreads()
+		{
+			ThreadPool.GetMaxThreads(out int max, out _);
+			ThreadPool.GetAvailableThreads(out int available, out _);
+			return max - available;
 		}
 
 		/// <summary>The page on screen; a carousel shows its current page.</summary>

@@ -90,8 +90,9 @@ namespace Android.Phone
 		{
 			try
 			{
+				var busy = BusyThreads();
 				command();
-				Settle();
+				Settle(busy);
 			}
 			catch (Exception e)
 			{
@@ -102,15 +103,23 @@ namespace Android.Phone
 			return text;
 		}
 
-		/// <summary>Runs queued work until the UI queue and the thread pool have been quiet a while (at most 2s).</summary>
-		static void Settle()
+		/// <summary>Runs queued work until the UI queue and the thread pool have been quiet a while (at most 2s):
+		/// nothing queued, and no more pool threads at work than before the command (a download it started).</summary>
+		static void Settle(int busy)
 		{
 			var end = DateTime.UtcNow.AddSeconds(2);
 			for (int quiet = 0; quiet < 4 && DateTime.UtcNow < end; )
 			{
-				quiet = ActivityThread.RunPending() || ThreadPool.PendingWorkItemCount > 0 ? 0 : quiet + 1;
+				quiet = ActivityThread.RunPending() || ThreadPool.PendingWorkItemCount > 0 || BusyThreads() > busy ? 0 : quiet + 1;
 				Thread.Sleep(25);
 			}
+		}
+
+		static int BusyThreads()
+		{
+			ThreadPool.GetMaxThreads(out int max, out _);
+			ThreadPool.GetAvailableThreads(out int available, out _);
+			return max - available;
 		}
 
 		static void Wait(double seconds)
